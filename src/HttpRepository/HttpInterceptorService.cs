@@ -37,6 +37,13 @@ namespace Billing.Client.HttpRepository
 
         public async Task InterceptBeforeHttpAsync(object sender, HttpClientInterceptorEventArgs e)
         {
+            var path = e.Request.RequestUri.AbsolutePath;
+            if (!path.Contains("/accounts/") && !path.Contains("/token/"))
+            {
+                var token = await _refreshTokenService.TryRefreshToken();
+                if (!string.IsNullOrEmpty(token))
+                    e.Request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("bearer", token);
+            }
         }
 
         /// <summary>

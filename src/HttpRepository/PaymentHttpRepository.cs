@@ -96,6 +96,11 @@ namespace Billing.Client.HttpRepository
                 request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(_dateBank.ToString("yyyy-MM-dd")).Append("&");
             }
 
+            if (page != null)
+            {
+                request_Uri.Append(Uri.EscapeDataString("page") + "=").Append(page.ToString()).Append("&");
+            }
+
             if (page_size != null)
             {
                 request_Uri.Append(Uri.EscapeDataString("page_size") + "=").Append(page_size.ToString()).Append("&");

@@ -191,7 +191,7 @@ namespace Billing.Client.Pages.Misthotiria
                 var fileStream = await MisthotiriaRepo.CalculateWord(misthotirio);
                 // The date in the file name is the UTC date. Shortly after local midnight in a
                 // zone ahead of UTC, it can be the previous day.
-                await Services.DownloadFile.ExportToWordAsync(JSRuntime, fileStream, $"misthotirio_{DateTimeOffset.UtcNow.ToString("yyyy-MM-dd")}_{misthotirio.Tax_number}_{misthotirio.Last_name}_{misthotirio.First_name}"); 
+                await Billing.Client.Services.DownloadFile.ExportToWordAsync(JSRuntime, fileStream, $"misthotirio_{DateTimeOffset.UtcNow.ToString("yyyy-MM-dd")}_{misthotirio.Tax_number}_{misthotirio.Last_name}_{misthotirio.First_name}"); 
             }
             catch (Exception e)
             {

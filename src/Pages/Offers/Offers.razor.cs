@@ -46,7 +46,7 @@ public class Offers : ComponentBase
     [Inject] public IOfferHttpRepository OfferRepo { get; set; } = default!;
     [Inject] private IVelverenUniverseStore VelverenUniverseStore { get; set; }
 
-    protected System.Collections.Generic.IEnumerable<Shared.DataTranferObjects.OfferDto> offers;
+    protected System.Collections.Generic.IEnumerable<OfferDto> offers;
 
     protected RadzenDataGrid<OfferDto> grid0;
     protected int count;
@@ -96,7 +96,7 @@ public class Offers : ComponentBase
             // A null response shows an empty grid with a count of zero instead of failing the
             // render.
             offers = result?.Results
-                     ?? new System.Collections.Generic.List<Shared.DataTranferObjects.OfferDto>();
+                     ?? new System.Collections.Generic.List<OfferDto>();
             count = result?.Count ?? 0;
 
             // Stored only after the fetch succeeds, so a failed load keeps the previous export

@@ -4,6 +4,7 @@ using Billing.Client.HttpRepository;
 using Billing.Client.Services;
 using Billing.Shared;
 using Billing.Shared.DataTranferObjects;
+using Billing.Shared.Payments;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;

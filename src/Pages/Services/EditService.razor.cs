@@ -8,7 +8,6 @@ using Billing.Shared.DataTranferObjects;
 using Microsoft.AspNetCore.Components.Web;
 using Billing.Client.HttpRepository;
 using Microsoft.AspNetCore.Components.Forms;
-using Billing.Client.Seeding;
 using System.Diagnostics.Metrics;
 
 namespace Billing.Client.Pages.Services;

@@ -12,7 +12,6 @@ using Microsoft.JSInterop;
 using Radzen;
 using Radzen.Blazor;
 using System.Net.Http.Json;
-using static Billing.Client.Pages.Requests.ExcelData;
 using static System.Net.Mime.MediaTypeNames;
 
 
@@ -316,7 +315,7 @@ namespace Billing.Client.Pages.Users
             // may have to pass the filter value as well
             var fileStream = await UserRepo.GetUsersExport(type, filter_last_username, filter_last_org_id);
 
-            var downloader = new Services.DownloadFile();
+            var downloader = new DownloadFile();
 
             var ordered_data = fileStream;
 
@@ -325,11 +324,11 @@ namespace Billing.Client.Pages.Users
 
             if (type == "csv")
             {
-                await Services.DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
+                await DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
             }
             else
             {
-                await Services.DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
+                await DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
             }
         }
 

@@ -1,6 +1,5 @@
 using Append.Blazor.Printing;
 using Blazored.LocalStorage;
-using Billing.Client.Extensions;
 using Billing.Client.HttpRepository;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -16,12 +15,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
-using Toolbelt.Blazor.HttpClientInterceptor;
 using System.Text.Json;
 using System.Data;
 using Billing.Shared.DataTranferObjects;
 using Billing.Client.Services;
-using Billing.Client.Pages.GenericComponents;
 using System.Security.Authentication;
 using System.Security.Claims;
 

@@ -1,0 +1,60 @@
+using Billing.Shared.DataTranferObjects;
+using System.Text.Json;
+
+namespace Billing.Client.Services
+{
+    /// <summary>
+    /// Loads the organisations ("organizations") and the configuration ("config") on first use and
+    /// keeps them; later calls do not reload.
+    /// </summary>
+    public class VelverenUniverseStore : IVelverenUniverseStore
+    {
+        private readonly HttpClient httpClient;
+        private readonly JsonSerializerOptions jsonOptions;
+
+        public VelverenUniverseStore(HttpClient httpClient)
+        {
+            this.httpClient = httpClient;
+            jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
+        }
+
+        public Dictionary<string, OrganizationDto> Organization { get; private set; }
+
+        public ConfigDto Config { get; private set; }
+
+        public async Task GetOrganizationData()
+        {
+            if (Organization != null)
+            {
+                return;
+            }
+
+            var content = await GetString("organizations");
+            Organization = JsonSerializer.Deserialize<List<OrganizationDto>>(content, jsonOptions).ToDictionary(o => o.id);
+        }
+
+        public async Task GetConfigData()
+        {
+            if (Config != null)
+            {
+                return;
+            }
+
+            var content = await GetString("config");
+            Config = JsonSerializer.Deserialize<ConfigDto>(content, jsonOptions);
+        }
+
+        private async Task<string> GetString(string path)
+        {
+            var response = await httpClient.GetAsync(path);
+            var content = await response.Content.ReadAsStringAsync();
+
+            if (!response.IsSuccessStatusCode)
+            {
+                throw new ApplicationException(content);
+            }
+
+            return content;
+        }
+    }
+}
