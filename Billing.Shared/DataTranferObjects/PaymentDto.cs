@@ -6,7 +6,7 @@ namespace Billing.Shared.DataTranferObjects
         public int Id { get; set; }
         public int UserId { get; set; }
         public string UserName { get; set; }
-        public int? OrganizationId { get; set; }
+        public int OrganizationId { get; set; }
         public string Tax_number { get; set; }
         public int Tax_office { get; set; }
         public string Last_name { get; set; }
