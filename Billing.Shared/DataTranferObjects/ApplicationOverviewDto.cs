@@ -15,6 +15,5 @@ namespace Billing.Shared.DataTranferObjects
         public string Protocol_number { get; set; }
         public DateTime Protocol_date { get; set; }
         public int? Organization_id { get; set; }
-        public bool Lease_mode { get; set; }
     }
 }

@@ -30,7 +30,7 @@ namespace Billing.Server
         public decimal SheepGoatsCount { get; set; }
         /// <summary>The summary numbers; the holder's names are filled in from the record.</summary>
         public ApplicationSummaryDto Summary { get; set; } = new();
-        /// <summary>Leased parcels (lease-mode applications only).</summary>
+        /// <summary>Leased parcels (lease applications only).</summary>
         public List<MisthotiriaDto.MisthotiriaFieldDetails> Parcels { get; set; } = new();
     }
 

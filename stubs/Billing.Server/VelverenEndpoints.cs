@@ -17,8 +17,6 @@ namespace Billing.Server
         public string OrganizationId { get; set; }
         public string Tax_number { get; set; }
         public string Book_number { get; set; }
-        /// <summary>Not sent by the client today: true lists only lease-mode applications (/misthotiria).</summary>
-        public bool? Lease_mode { get; set; }
     }
 
     /// <summary>Applications (velveren/apps) and the lease contracts built from them (misthotiria).</summary>
@@ -80,7 +78,7 @@ namespace Billing.Server
                     {
                         Id = app.Id.ToString(), Url = $"/misthotiria-create/AppId/{app.Id}", Tax_number = app.Tax_number, Name = app.Name,
                         First_name = app.First_name, Last_name = app.Last_name, Father_name = app.Father_name, CommunityField = app.CommunityField,
-                        FieldDetails = app.Lease_mode ? app.Parcels.Select(x => Store.Copy(x)).ToList() : new()
+                        FieldDetails = app.Parcels.Select(x => Store.Copy(x)).ToList()
                     });
                 }
             });
@@ -105,7 +103,6 @@ namespace Billing.Server
             return store.Data.Applications
                 .Where(a => status <= 0 || a.Application_status == status)
                 .Where(a => org <= 0 || a.Organization_id == org)
-                .Where(a => q.Lease_mode == null || a.Lease_mode == q.Lease_mode)
                 .Where(a => a.Name.Has(q.Name) && a.Last_name.Starts(q.Last_name) && a.First_name.Starts(q.First_name)
                     && a.Tax_number.Starts(q.Tax_number) && a.Book_number.Starts(q.Book_number))
                 .OrderBy(a => a.Id);
