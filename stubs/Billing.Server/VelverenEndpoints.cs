@@ -162,10 +162,12 @@ namespace Billing.Server
             foreach (var (label, value) in Holder(m)) body.Append(Text($"{label}: {Html.Text(value)}"));
             body.Append(Text("Μισθωμένα Αγροτεμάχια", true, "26"));
 
-            var border = new TableBorders(new TopBorder { Val = BorderValues.Single, Size = 4 }, new BottomBorder { Val = BorderValues.Single, Size = 4 },
-                new LeftBorder { Val = BorderValues.Single, Size = 4 }, new RightBorder { Val = BorderValues.Single, Size = 4 },
+            // The schema's order of children, and the table grid it requires (OpenXmlValidator finds no errors).
+            var border = new TableBorders(new TopBorder { Val = BorderValues.Single, Size = 4 }, new LeftBorder { Val = BorderValues.Single, Size = 4 },
+                new BottomBorder { Val = BorderValues.Single, Size = 4 }, new RightBorder { Val = BorderValues.Single, Size = 4 },
                 new InsideHorizontalBorder { Val = BorderValues.Single, Size = 4 }, new InsideVerticalBorder { Val = BorderValues.Single, Size = 4 });
-            var table = new Table(new TableProperties(border, new TableWidth { Type = TableWidthUnitValues.Pct, Width = "5000" }));
+            var table = new Table(new TableProperties(new TableWidth { Type = TableWidthUnitValues.Pct, Width = "5000" }, border),
+                new TableGrid(ParcelHeaders.Select(_ => new GridColumn())));
             table.Append(new TableRow(ParcelHeaders.Select(h => Cell(h, true))));
             foreach (var f in parcels) table.Append(new TableRow(ParcelRow(f).Select(v => Cell(Html.Text(v)))));
             body.Append(table);

@@ -1,6 +1,7 @@
 using Billing.Client.Pages.Misthotiria;
 using Bunit;
 using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Validation;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.JSInterop;
 using Microsoft.JSInterop.Infrastructure;
@@ -43,6 +44,7 @@ namespace Billing.Tests
             var (name, bytes) = files.Files.Single();
             Assert.Matches(@"^misthotirio_\d{4}-\d{2}-\d{2}_140254777_Σταθοπούλου_Δήμητρα\.docx$", name);
             using var word = WordprocessingDocument.Open(new MemoryStream(bytes), false);
+            Assert.Empty(new OpenXmlValidator().Validate(word));
             AssertOnly(word.MainDocumentPart.Document.Body.InnerText, Ataks[0], Ataks[1]);
         }
 
