@@ -406,6 +406,8 @@ namespace Billing.Client.Pages.Offers
             }
 
             UpdateServiceCombo();
+
+            await Recalc();
         }
 
         protected async Task FormSubmit()

@@ -300,6 +300,8 @@ public class Offers : ComponentBase
                 // The grid reloads only when the repository returns a non-null result.
                 if (result != null)
                 {
+                    // The load key is unchanged by a delete, so it is cleared to make the reload fetch.
+                    lastFilter = "/";
                     await grid0.Reload();
                 }
             }
