@@ -90,9 +90,8 @@ namespace Billing.Client.HttpRepository
 
             if (dateBank != null)
             {
-                // The value is converted to UTC before its day is taken. A value of Unspecified
-                // kind is treated as local by ToUniversalTime.
-                var _dateBank = ((DateTime) dateBank).ToUniversalTime();
+                // Taken like dateCreated, so the picked day is the day sent.
+                var _dateBank = ((DateTime) dateBank).ToLocalTime();
                 request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(_dateBank.ToString("yyyy-MM-dd")).Append("&");
             }
 
@@ -270,13 +269,13 @@ namespace Billing.Client.HttpRepository
 
             if (dateCreated != null)
             {
-                var _dateCreated = ((DateTime) dateCreated).ToUniversalTime();
+                var _dateCreated = ((DateTime) dateCreated).ToLocalTime();
                 request_Uri.Append(Uri.EscapeDataString("dateCreated") + "=").Append(_dateCreated.ToString("yyyy-MM-dd")).Append("&");
             }
 
             if (dateBank != null)
             {
-                var _dateBank = ((DateTime) dateBank).ToUniversalTime();
+                var _dateBank = ((DateTime) dateBank).ToLocalTime();
                 request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(_dateBank.ToString("yyyy-MM-dd")).Append("&");
             }
 

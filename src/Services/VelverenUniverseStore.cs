@@ -18,13 +18,14 @@ namespace Billing.Client.Services
             jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
         }
 
-        public Dictionary<string, OrganizationDto> Organization { get; private set; }
+        /// <summary>Empty until loaded: a page's grid can render its rows before the load returns.</summary>
+        public Dictionary<string, OrganizationDto> Organization { get; private set; } = new();
 
         public ConfigDto Config { get; private set; }
 
         public async Task GetOrganizationData()
         {
-            if (Organization != null)
+            if (Organization.Count > 0)
             {
                 return;
             }

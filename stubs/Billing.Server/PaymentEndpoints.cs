@@ -134,7 +134,7 @@ namespace Billing.Server
                         (body.PaymentType, body.PaymentState, body.PaymentCategory, body.Amount, body.Remainder);
                     p.PaymentDetails = Store.Copy(body.PaymentDetails ?? new());
                     p.PaymentHtml = body.PaymentHtml;
-                    if (me.IsAdmin && body.OrganizationId != null) p.OrganizationId = body.OrganizationId;
+                    if (me.IsAdmin) p.OrganizationId = body.OrganizationId;
                     AddLog(store, p, p.PaymentState == oldState ? "Ενημέρωση στοιχείων πληρωμής"
                         : p.PaymentState == PaymentState.STATE_EXECUTED ? "Αποστολή στην Τράπεζα"
                         : $"Αλλαγή κατάστασης: {StateName(oldState)} → {StateName(p.PaymentState)}", me.UserName);

@@ -483,7 +483,6 @@ namespace Billing.Client.Pages.Payments
                         if (totalCount == 0)
                         {
                             Console.WriteLine("Payment with tax number " + payment.Tax_number + " does not exist.");
-                            payment.PaymentCategory = PaymentCategory.PAYMENT_CATEGORY_UNKNOWN;
                             // Every save path resets Remainder to the full Amount. Whatever the
                             // server held as a partially paid balance is replaced by the client's
                             // value.
