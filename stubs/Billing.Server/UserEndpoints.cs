@@ -40,12 +40,16 @@ namespace Billing.Server
                     if (string.IsNullOrEmpty(name)) return Access.Error(400, "Το όνομα χρήστη είναι υποχρεωτικό.");
                     if (store.Data.Users.Any(u => string.Equals(u.UserName, name, StringComparison.OrdinalIgnoreCase)))
                         return Access.Error(400, $"Το όνομα χρήστη «{name}» χρησιμοποιείται ήδη.");
-                    var error = PasswordError(body);
+                    // Office administrators see no password fields: such a user gets one from an administrator later.
+                    bool noPassword = string.IsNullOrEmpty(body.Password) && string.IsNullOrEmpty(body.ConfirmPassword);
+                    var error = noPassword ? null : PasswordError(body);
                     if (error != null) return Access.Error(400, error);
                     var user = new UserRecord { Id = Store.NextId(store.Data.Users, u => u.Id), UserName = name, DateCreated = DateTime.UtcNow };
+                    // The dialog has no organization field: a new user joins the creator's organization.
+                    body.OrganizationId ??= me.OrganizationId;
                     error = Apply(store, me, user, body);
                     if (error != null) return Access.Error(400, error);
-                    user.PasswordHash = TokenService.HashPassword(user, body.Password);
+                    if (!noPassword) user.PasswordHash = TokenService.HashPassword(user, body.Password);
                     store.Data.Users.Add(user);
                     return Results.Created($"/api/users/{user.Id}", ToDto(user));
                 }

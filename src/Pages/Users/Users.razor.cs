@@ -225,6 +225,7 @@ namespace Billing.Client.Pages.Users
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
+                lastFilter = "";
                 await grid0.Reload();
             }
         }
@@ -240,6 +241,7 @@ namespace Billing.Client.Pages.Users
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
+                lastFilter = "";
                 await grid0.Reload();
             }
             catch (Exception ex)
@@ -261,6 +263,7 @@ namespace Billing.Client.Pages.Users
                     // The grid is reloaded only when the repository returns a result.
                     if (data != null)
                     {
+                        lastFilter = "";
                         await grid0.Reload();
                     }
                 }
