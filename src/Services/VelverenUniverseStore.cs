@@ -18,19 +18,23 @@ namespace Billing.Client.Services
             jsonOptions = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
         }
 
-        public Dictionary<string, OrganizationDto> Organization { get; private set; }
+        /// <summary>Empty until loaded, so a page that draws before the answer shows no names instead of failing.</summary>
+        public Dictionary<string, OrganizationDto> Organization { get; } = new();
 
         public ConfigDto Config { get; private set; }
 
         public async Task GetOrganizationData()
         {
-            if (Organization != null)
+            if (Organization.Count > 0)
             {
                 return;
             }
 
             var content = await GetString("organizations");
-            Organization = JsonSerializer.Deserialize<List<OrganizationDto>>(content, jsonOptions).ToDictionary(o => o.id);
+            foreach (var organization in JsonSerializer.Deserialize<List<OrganizationDto>>(content, jsonOptions))
+            {
+                Organization[organization.id] = organization;
+            }
         }
 
         public async Task GetConfigData()
