@@ -92,6 +92,10 @@ namespace Billing.Client.Pages.Users
 
             // Registered here and released in Dispose.
             Interceptor.RegisterEvent();
+
+            // A grid first drawn while the organizations were loading may never ask for its rows.
+            if (grid0 != null)
+                await grid0.Reload();
         }
 
 
