@@ -92,6 +92,10 @@ namespace Billing.Client.Pages.Users
 
             // Registered here and released in Dispose.
             Interceptor.RegisterEvent();
+
+            // A grid first drawn while the organizations were loading may never ask for its rows.
+            if (grid0 != null)
+                await grid0.Reload();
         }
 
 
@@ -225,6 +229,7 @@ namespace Billing.Client.Pages.Users
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
+                lastFilter = "";
                 await grid0.Reload();
             }
         }
@@ -240,6 +245,7 @@ namespace Billing.Client.Pages.Users
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
+                lastFilter = "";
                 await grid0.Reload();
             }
             catch (Exception ex)
@@ -261,6 +267,7 @@ namespace Billing.Client.Pages.Users
                     // The grid is reloaded only when the repository returns a result.
                     if (data != null)
                     {
+                        lastFilter = "";
                         await grid0.Reload();
                     }
                 }
