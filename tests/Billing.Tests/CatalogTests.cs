@@ -59,6 +59,8 @@ namespace Billing.Tests
             var dialogs = ctx.Render<RadzenDialog>();
             var page = ctx.RenderPage<Users>();
             page.WaitForAssertion(() => Assert.Contains("gone.user", Rows(page)), Wait);
+            // The page reloads its grid once the organisations are in; filter after that.
+            page.WaitForAssertion(() => Assert.Contains("Θεσσαλονίκης", page.Markup), Wait);
 
             await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }));
             page.WaitForAssertion(() => Assert.Equal("employee", Assert.Single(Rows(page))), Wait);

@@ -11,6 +11,9 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 
+// The pages wait on a real server; classes run one after another so a loaded machine keeps up.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Billing.Tests
 {
     /// <summary>
@@ -55,6 +58,8 @@ namespace Billing.Tests
     /// </summary>
     public class ClientContext : BunitContext
     {
+        static ClientContext() => DefaultWaitTimeout = TimeSpan.FromSeconds(10);
+
         public ClientContext(ServerFixture server)
         {
             JSInterop.Mode = JSRuntimeMode.Loose;
