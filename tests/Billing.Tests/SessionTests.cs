@@ -21,6 +21,16 @@ namespace Billing.Tests
 
         public SessionTests(ServerFixture server) => this.server = server;
 
+        /// <summary>Fills in and submits the login page as a user would.</summary>
+        private static IRenderedComponent<Microsoft.AspNetCore.Components.Authorization.CascadingAuthenticationState> SubmitLogin(ClientContext ctx, string userName, string password)
+        {
+            var login = ctx.RenderPage<Billing.Client.Pages.Account.Login>();
+            login.Find("input[name=UserName]").Change(userName);
+            login.Find("input[name=Password]").Change(password);
+            login.Find("form").Submit();
+            return login;
+        }
+
         [Fact]
         public void Home_logs_out_a_visitor_without_a_session()
         {
@@ -43,10 +53,7 @@ namespace Billing.Tests
         public void Login_page_signs_in_and_the_header_shows_the_user()
         {
             using var ctx = new ClientContext(server);
-            var login = ctx.RenderPage<Billing.Client.Pages.Account.Login>();
-            login.Find("input[name=UserName]").Change("kyd");
-            login.Find("input[name=Password]").Change("kyd123");
-            login.Find("form").Submit();
+            var login = SubmitLogin(ctx, "kyd", "kyd123");
             login.WaitForAssertion(() => Assert.Equal("http://localhost/", ctx.Uri), TimeSpan.FromSeconds(10));
 
             var header = ctx.RenderPage<AuthLinks>();
@@ -60,10 +67,7 @@ namespace Billing.Tests
         public void Login_page_shows_the_servers_message_when_sign_in_is_refused(string userName, string password)
         {
             using var ctx = new ClientContext(server);
-            var login = ctx.RenderPage<Billing.Client.Pages.Account.Login>();
-            login.Find("input[name=UserName]").Change(userName);
-            login.Find("input[name=Password]").Change(password);
-            login.Find("form").Submit();
+            var login = SubmitLogin(ctx, userName, password);
             login.WaitForAssertion(() => Assert.Contains("rz-alert", login.Markup), TimeSpan.FromSeconds(10));
             Assert.Null(ctx.Get<IAuthenticationService>().AuthUser);
             Assert.DoesNotContain("Η είσοδος απέτυχε.", login.Markup);
