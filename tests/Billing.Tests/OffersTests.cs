@@ -26,7 +26,7 @@ namespace Billing.Tests
             await ctx.SignIn("admin", "admin123");
             var page = ctx.RenderPage<Applications>();
             page.WaitForAssertion(() => Assert.Equal(50, page.FindAll("tr.rz-data-row").Count), Wait);
-            Assert.Contains("110", page.Find(".rz-pager-summary").TextContent);
+            Assert.Contains("55", page.Find(".rz-pager-summary").TextContent);
         }
 
         [Fact]

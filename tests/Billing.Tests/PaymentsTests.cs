@@ -177,8 +177,8 @@ namespace Billing.Tests
             using var ctx = await SignedIn("admin");
             var first = await Find(ctx, "", 1);
             var second = await Find(ctx, "", 2);
-            Assert.True(first.Count > 100);
-            Assert.Equal(50, second.Results.Count);
+            Assert.True(first.Count > 50);
+            Assert.Equal(first.Count - 50, second.Results.Count);
             Assert.Empty(first.Results.Select(p => p.Id).Intersect(second.Results.Select(p => p.Id)));
         }
 

@@ -1,10 +1,10 @@
 using System.Net.Http.Headers;
 using Billing.Client.Auth;
-using Billing.Client.Components;
 using Billing.Client.HttpRepository;
 using Billing.Client.Pages;
 using Index = Billing.Client.Pages.Index;
 using Billing.Client.Pages.Users;
+using Billing.Client.Shared;
 using Billing.Shared.DataTranferObjects;
 using Blazored.LocalStorage;
 using Bunit;
@@ -50,14 +50,18 @@ namespace Billing.Tests
         }
 
         [Fact]
-        public void Login_page_signs_in_and_the_header_shows_the_user()
+        public void Login_page_signs_in_and_the_header_shows_the_user_and_the_menu()
         {
             using var ctx = new ClientContext(server);
+            var visitor = ctx.RenderPage<MainLayout>();
+            visitor.WaitForAssertion(() => Assert.Contains("title=\"Login\"", visitor.Markup));
+            Assert.DoesNotContain("Πληρωμές", visitor.Markup);
             var login = SubmitLogin(ctx, "kyd", "kyd123");
             login.WaitForAssertion(() => Assert.Equal("http://localhost/", ctx.Uri), TimeSpan.FromSeconds(10));
 
-            var header = ctx.RenderPage<AuthLinks>();
+            var header = ctx.RenderPage<MainLayout>();
             header.WaitForAssertion(() => Assert.Contains("kyd", header.Markup));
+            Assert.Contains("Πληρωμές", header.Markup);
             Assert.Equal("ΚΥΔ Λάρισας", ctx.Get<IAuthenticationService>().AuthUser.OrganizationName);
         }
 
