@@ -22,6 +22,7 @@ namespace Billing.Client.HttpRepository
         Task<string> CalculateHtml(OfferDto offer);
         Task<Stream> GetOffersExport(string type,
             string tax_number = "",
-            string name = "");
+            string name = "",
+            string username = "");
     }
 }

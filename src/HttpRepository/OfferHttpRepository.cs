@@ -87,15 +87,15 @@ namespace Billing.Client.HttpRepository
             queryStringParam.Append(httpClient.BaseAddress).Append("offer/offerpaged").Append("?");
             if (!string.IsNullOrEmpty(tax_number))
             {
-                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(tax_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(Uri.EscapeDataString(tax_number)).Append("&");
             }
             if (!string.IsNullOrEmpty(name))
             {
-                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(Uri.EscapeDataString(name)).Append("&");
             }
             if (!string.IsNullOrEmpty(username))
             {
-                queryStringParam.Append(Uri.EscapeDataString("username") + "=").Append(username).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("username") + "=").Append(Uri.EscapeDataString(username)).Append("&");
             }
             // Sent only when true, as "true" in lower case; false relies on the server's default.
             if (getAllOffers)
@@ -187,23 +187,28 @@ namespace Billing.Client.HttpRepository
             return stringResponse;
         }
         /// <summary>
-        /// The type is always first in the query; tax_number and name are added only when
-        /// non-empty.
+        /// The type is always first in the query; tax_number, name and username are added only
+        /// when non-empty.
         /// </summary>
         public async Task<Stream> GetOffersExport(string type,
             string tax_number = "",
-            string name = "")
+            string name = "",
+            string username = "")
         {
             var queryStringParam = new StringBuilder();
             queryStringParam.Append(httpClient.BaseAddress).Append("offer/export").Append("?");
             queryStringParam.Append(Uri.EscapeDataString("type") + "=").Append(type).Append("&");
             if (!string.IsNullOrEmpty(tax_number))
             {
-                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(tax_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(Uri.EscapeDataString(tax_number)).Append("&");
             }
             if (!string.IsNullOrEmpty(name))
             {
-                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(Uri.EscapeDataString(name)).Append("&");
+            }
+            if (!string.IsNullOrEmpty(username))
+            {
+                queryStringParam.Append(Uri.EscapeDataString("username") + "=").Append(Uri.EscapeDataString(username)).Append("&");
             }
             queryStringParam.Length--;
 

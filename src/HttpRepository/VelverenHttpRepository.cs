@@ -39,36 +39,35 @@ namespace Billing.Client.HttpRepository
             int? page_size = 50)
         {
             var queryStringParam = new StringBuilder();
-            // Parameter names are escaped but values are appended raw, so a value holding "&", "="
-            // or "#" changes the query that is sent.
+            // Names and values are escaped, so a value holding "&", "=" or "#" stays one value.
             queryStringParam.Append(httpClient.BaseAddress).Append("velveren/apps").Append("?");
             if (application_status != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("application_status") + "=").Append(application_status).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("application_status") + "=").Append(Uri.EscapeDataString(application_status)).Append("&");
             }
             if (name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(Uri.EscapeDataString(name)).Append("&");
             }
             if (last_name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("last_name") + "=").Append(last_name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("last_name") + "=").Append(Uri.EscapeDataString(last_name)).Append("&");
             }
             if (first_name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("first_name") + "=").Append(first_name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("first_name") + "=").Append(Uri.EscapeDataString(first_name)).Append("&");
             }
             if (organizationId != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("organizationId") + "=").Append(organizationId).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("organizationId") + "=").Append(Uri.EscapeDataString(organizationId)).Append("&");
             }
             if (tax_number != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(tax_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(Uri.EscapeDataString(tax_number)).Append("&");
             }
             if (book_number != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("book_number") + "=").Append(book_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("book_number") + "=").Append(Uri.EscapeDataString(book_number)).Append("&");
             }
             // Page defaults to 1 and page size to 50; passing null leaves the parameter out and
             // the paging choice to the server.
@@ -137,31 +136,31 @@ namespace Billing.Client.HttpRepository
             queryStringParam.Append(Uri.EscapeDataString("type") + "=").Append(type).Append("&");
             if (application_status != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("application_status") + "=").Append(application_status).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("application_status") + "=").Append(Uri.EscapeDataString(application_status)).Append("&");
             }
             if (name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("name") + "=").Append(Uri.EscapeDataString(name)).Append("&");
             }
             if (last_name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("last_name") + "=").Append(last_name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("last_name") + "=").Append(Uri.EscapeDataString(last_name)).Append("&");
             }
             if (first_name != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("first_name") + "=").Append(first_name).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("first_name") + "=").Append(Uri.EscapeDataString(first_name)).Append("&");
             }
             if (organizationId != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("organizationId") + "=").Append(organizationId).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("organizationId") + "=").Append(Uri.EscapeDataString(organizationId)).Append("&");
             }
             if (tax_number != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(tax_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("tax_number") + "=").Append(Uri.EscapeDataString(tax_number)).Append("&");
             }
             if (book_number != null)
             {
-                queryStringParam.Append(Uri.EscapeDataString("book_number") + "=").Append(book_number).Append("&");
+                queryStringParam.Append(Uri.EscapeDataString("book_number") + "=").Append(Uri.EscapeDataString(book_number)).Append("&");
             }
             queryStringParam.Length--;
 

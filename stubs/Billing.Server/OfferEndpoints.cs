@@ -23,11 +23,11 @@ namespace Billing.Server
                 }
             });
 
-            api.MapGet("offer/export", (string type, string tax_number, string name, UserRecord me, Store store) =>
+            api.MapGet("offer/export", (string type, string tax_number, string name, string username, UserRecord me, Store store) =>
             {
                 lock (store.Sync)
                 {
-                    return Exports.File(type, "offers", Filter(store, me, me.IsAdmin, tax_number, name, null).ToList(),
+                    return Exports.File(type, "offers", Filter(store, me, me.IsAdmin, tax_number, name, username).ToList(),
                     [
                         ("Id", o => o.Id), ("Tax_number", o => o.Tax_number), ("Name", o => o.Name), ("Last_name", o => o.Last_name),
                         ("First_name", o => o.First_name), ("Father_name", o => o.Father_name), ("DateCalculated", o => o.DateCalculated),

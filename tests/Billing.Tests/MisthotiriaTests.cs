@@ -3,8 +3,6 @@ using Bunit;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Validation;
 using Microsoft.AspNetCore.Components.Authorization;
-using Microsoft.JSInterop;
-using Microsoft.JSInterop.Infrastructure;
 using Radzen.Blazor;
 using Xunit;
 
@@ -129,22 +127,6 @@ namespace Billing.Tests
             foreach (var atak in Ataks)
             {
                 Assert.Equal(ataks.Contains(atak), contract.Contains(atak));
-            }
-        }
-
-        /// <summary>Keeps each file the page saves through downloadFile, read while it is open.</summary>
-        private sealed class SavedFiles : JSRuntimeInvocationHandler
-        {
-            public SavedFiles() : base(i => i.Identifier == "downloadFile", false) => SetVoidResult();
-
-            public Dictionary<string, byte[]> Files { get; } = new();
-
-            protected override Task<IJSVoidResult> HandleAsync(JSRuntimeInvocation invocation)
-            {
-                using var copy = new MemoryStream();
-                ((DotNetStreamReference)invocation.Arguments[1]).Stream.CopyTo(copy);
-                Files[(string)invocation.Arguments[0]] = copy.ToArray();
-                return base.HandleAsync(invocation);
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Text;
 using Billing.Client.HttpRepository;
 using Billing.Client.Pages.Offers;
 using Billing.Client.Pages.VelverenApplications;
@@ -92,6 +93,56 @@ namespace Billing.Tests
             Assert.DoesNotContain("250370740", list.Markup);
         }
 
+        /// <summary>Application 85 is "Νικολάου Ιωάννα & ΣΙΑ Ο.Ε."; application 14 and offer 3 are "Νικολάου Ιωάννα".</summary>
+        [Fact]
+        public async Task A_name_filter_with_an_ampersand_reaches_the_list_and_the_export_whole()
+        {
+            using var ctx = new ClientContext(server);
+            await ctx.SignIn("admin", "admin123");
+            await NewOffer(ctx, "85", 100);
+            var applications = ctx.Get<IVelverenHttpRepository>();
+            var offers = ctx.Get<IOfferHttpRepository>();
+            Assert.Equal(["387704963"], (await applications.GetApplications(name: "Ιωάννα & ΣΙΑ")).Results.Select(a => a.Tax_number));
+            Assert.Equal(["387704963"], TaxNumbers(await applications.GetApplicationsExport("csv", name: "Ιωάννα & ΣΙΑ")).Distinct());
+            Assert.Equal(["387704963"], (await offers.GetOffers(true, "", "Ιωάννα & ΣΙΑ")).Results.Select(o => o.Tax_number));
+            Assert.Equal(["387704963"], TaxNumbers(await offers.GetOffersExport("csv", "", "Ιωάννα & ΣΙΑ")));
+        }
+
+        [Fact]
+        public async Task Offers_export_follows_the_user_name_filter_of_the_list()
+        {
+            using var ctx = new ClientContext(server);
+            var files = new SavedFiles();
+            ctx.JSInterop.AddInvocationHandler(files);
+            await ctx.SignIn("admin", "admin123");
+            var list = ctx.RenderPage<Offers>();
+            list.WaitForAssertion(() => Assert.Contains("791274606", list.Markup), Wait);
+
+            list.Find("input[aria-label^='Χρηστης filter value']").Change("kyd");
+            list.Find("form[id$='UserName-form']").Submit();
+            list.WaitForAssertion(() => Assert.DoesNotContain("791274606", list.Markup), Wait);
+            Button(list, "Export CSV").Click();
+            await ClientContext.Until(() => files.Files.Count > 0);
+            var rows = Encoding.UTF8.GetString(files.Files["export.csv"]).Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToList();
+            Assert.NotEmpty(rows);
+            Assert.All(rows, row => Assert.Equal("kyd", row.Split(';')[7]));
+        }
+
+        [Fact]
+        public async Task Recalculating_gives_the_VELVEREN_line_the_new_amount_without_the_old_discount()
+        {
+            using var ctx = await Editing();
+            var offer = await NewOffer(ctx, "10", 200);
+            var page = Open(ctx, offer.Id.ToString(), 1);
+            page.Find("input[name=Discount]").Change("25");
+            page.WaitForAssertion(() => Assert.Equal("150.00", page.Find("input[name=FinalAmount]").GetAttribute("value")));
+
+            Button(page, "Υπολογισμός Προσφοράς").Click();
+            page.WaitForAssertion(() => Assert.NotEqual("200.00", page.Find("label[name=CalculatedAmount]").TextContent), Wait);
+            var calculated = page.Find("label[name=CalculatedAmount]").TextContent;
+            Assert.Equal([calculated, "0.00", calculated], new[] { "Amount", "Discount", "FinalAmount" }.Select(n => page.Find($"input[name={n}]").GetAttribute("value")));
+        }
+
         /// <summary>VELVEREN 200, DIASRF 20 and PAG 10 %: the total is (VELVEREN + 20) x 1.1.</summary>
         [Theory]
         [InlineData("Discount", "25", "25.00", "150.00", "17.00", "187.00")]
@@ -124,6 +175,20 @@ namespace Billing.Tests
             AddLine(page, 2);
             Pick(page, 1, "ECO61");
             page.WaitForAssertion(() => Assert.Equal(price, page.FindAll("input[name=FinalAmount]")[1].GetAttribute("value")));
+        }
+
+        /// <summary>Application 10: 34.67 ha, so 138.68 before any calculation of a new offer.</summary>
+        [Fact]
+        public async Task ECO61_of_a_new_offer_is_priced_by_the_applications_area()
+        {
+            using var ctx = new ClientContext(server);
+            await ctx.SignIn("admin", "admin123");
+            var page = ctx.Render<EditOffer>(p => p.Add(x => x.Id, "0").Add(x => x.AppId, "10"));
+            page.WaitForAssertion(() => Assert.Contains("Βασικός Τιμοκατάλογος 2025", page.Markup), Wait);
+
+            AddLine(page, 1);
+            Pick(page, 0, "ECO61");
+            page.WaitForAssertion(() => Assert.Equal("138.68", page.Find("input[name=FinalAmount]").GetAttribute("value")));
         }
 
         [Fact]
@@ -177,6 +242,10 @@ namespace Billing.Tests
             offer.OfferDetails.Items.AddRange((lines ?? []).Select(l => new PaymentLineDto { ServiceCode = l.Code, CalculatedAmount = l.Price, Amount = l.Price }));
             return await ctx.Get<IOfferHttpRepository>().CreateOffer(offer);
         }
+
+        /// <summary>The second column (the tax number) of each row of an exported CSV.</summary>
+        private static string[] TaxNumbers(Stream csv) =>
+            new StreamReader(csv).ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(row => row.Split(';')[1]).ToArray();
 
         private static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
             page.FindAll("button").First(b => b.TextContent.Contains(text));

@@ -10,6 +10,8 @@ using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.DependencyInjection.Extensions;
+using Microsoft.JSInterop;
+using Microsoft.JSInterop.Infrastructure;
 
 // The pages wait on a real server; classes run one after another so a loaded machine keeps up.
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -78,6 +80,10 @@ namespace Billing.Tests
         public Task<AuthResponseDto> SignIn(string userName, string password) =>
             Get<IAuthenticationService>().Login(new UserForAuthenticationDto { UserName = userName, Password = password });
 
+        /// <summary>Waits for what draws nothing on the page, such as a saved file or a notification, by looking.</summary>
+        public static Task Until(Func<bool> done) =>
+            Task.Run(async () => { while (!done()) await Task.Delay(50); }).WaitAsync(DefaultWaitTimeout);
+
         /// <summary>Renders a page inside the authentication state cascade, as App.razor does.</summary>
         public IRenderedComponent<CascadingAuthenticationState> RenderPage<TPage>(Action<ComponentParameterCollectionBuilder<TPage>> parameters = null)
             where TPage : IComponent =>
@@ -106,5 +112,21 @@ namespace Billing.Tests
         public ValueTask RemoveItemsAsync(IEnumerable<string> keys, CancellationToken cancellationToken = default) { foreach (var key in keys) items.Remove(key); return default; }
         public ValueTask SetItemAsStringAsync(string key, string data, CancellationToken cancellationToken = default) { items[key] = data; return default; }
         public ValueTask SetItemAsync<T>(string key, T data, CancellationToken cancellationToken = default) { items[key] = JsonSerializer.Serialize(data); return default; }
+    }
+
+    /// <summary>Keeps each file the page saves through downloadFile, read while it is open.</summary>
+    public sealed class SavedFiles : JSRuntimeInvocationHandler
+    {
+        public SavedFiles() : base(i => i.Identifier == "downloadFile", false) => SetVoidResult();
+
+        public Dictionary<string, byte[]> Files { get; } = new();
+
+        protected override Task<IJSVoidResult> HandleAsync(JSRuntimeInvocation invocation)
+        {
+            using var copy = new MemoryStream();
+            ((DotNetStreamReference)invocation.Arguments[1]).Stream.CopyTo(copy);
+            Files[(string)invocation.Arguments[0]] = copy.ToArray();
+            return base.HandleAsync(invocation);
+        }
     }
 }

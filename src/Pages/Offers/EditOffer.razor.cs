@@ -149,15 +149,18 @@ namespace Billing.Client.Pages.Offers
 
                 foreach (var service in services)
                 {
-                    // Each dropdown entry shows "code-name" and starts enabled; lines loaded with
-                    // an existing offer disable nothing until UpdateServiceCombo runs.
+                    // Each dropdown entry shows "code-name" and starts enabled; the services of the
+                    // lines loaded with an existing offer are disabled just below.
                     servicesCombo.Add(new OfferServiceInfo(service.ServiceCode + "-" + service.Name, service.ServiceCode, false) );
                 }
+
+                UpdateServiceCombo();
 
             }
             catch (Exception e)
             {
                 Console.WriteLine("EditOffer Init: " +e.Message);
+                NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Λάθος", Detail = "Αδυναμία εμφάνισης προσφοράς" });
 
             }
         }
@@ -277,7 +280,7 @@ namespace Billing.Client.Pages.Offers
                     // example, 12.5 area at price 4 gives 50; with min 80 and max 500 the price
                     // becomes 80. If a bound is missing or does not parse it stays 0, and a max of
                     // 0 clamps every price to 0.
-                    var totalCalc = (offer.ApplicationSummary?.FieldsTotalCultivationArea ?? 0) * service.Price;
+                    var totalCalc = (application?.FieldsTotalCultivationArea ?? 0) * service.Price;
 
                     if (totalCalc < min)
                         totalCalc = min;
@@ -381,9 +384,8 @@ namespace Billing.Client.Pages.Offers
         }
 
         /// <summary>
-        /// Makes sure exactly one VELVEREN line exists and holds the latest calculated amount. An
-        /// existing line keeps its CalculatedAmount and Discount, and only its final amount is
-        /// overwritten.
+        /// Makes sure exactly one VELVEREN line exists and holds the latest calculated amount, as its
+        /// list and final amounts with no discount.
         /// </summary>
         protected async Task AddOrUpdateVelverenOffer()
         {
@@ -402,7 +404,9 @@ namespace Billing.Client.Pages.Offers
             }
             else
             {
+                line.CalculatedAmount = offer.CalculatedAmount;
                 line.Amount = offer.CalculatedAmount;
+                line.Discount = 0;
             }
 
             UpdateServiceCombo();
@@ -432,11 +436,12 @@ namespace Billing.Client.Pages.Offers
                     if (offer != null && offer.PricelistId != 0 && offer.UserId != 0)
                     {
                         // The returned offer replaces the local one. A null result leaves the page
-                        // open, and the next save takes the create path again.
-                        offer = await OfferRepo.CreateOffer(offer);
+                        // open with the entered offer, and the next save takes the create path again.
+                        var created = await OfferRepo.CreateOffer(offer);
 
-                        if (offer != null)
+                        if (created != null)
                         {
+                            offer = created;
                             editOffer = true;
 
                             NavigationManager.NavigateTo($"/offers");

@@ -23,7 +23,7 @@ namespace Billing.Client.Pages.Offers;
 /// </summary>
 [Authorize(Roles = "Viewer")]
 [Route("/offers")]
-public class Offers : ComponentBase
+public class Offers : ComponentBase, IDisposable
 {
 
     /// <summary>
@@ -52,8 +52,8 @@ public class Offers : ComponentBase
     protected int count;
 
     /// <summary>
-    /// The last successful filters. Export reads the tax number and name back from these, so an
-    /// export follows the list as last loaded.
+    /// The last successful filters. Export reads them back, so an export follows the list as last
+    /// loaded.
     /// </summary>
     private string filter_last_tax_number = "";
 
@@ -107,6 +107,8 @@ public class Offers : ComponentBase
         }
         catch (System.Exception ex)
         {
+            // A failed load is fetched again on the next reload, even with the same filters.
+            lastFilter = "/";
             NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = "Αδυναμία εμφάνισης προσφορών" });
         }
     }
@@ -237,7 +239,9 @@ public class Offers : ComponentBase
     /// </summary>
     public async void Export(string type)
     {
-        System.IO.Stream stream = await OfferRepo.GetOffersExport(type, filter_last_tax_number, filter_last_name);
+        try
+        {
+        System.IO.Stream stream = await OfferRepo.GetOffersExport(type, filter_last_tax_number, filter_last_name, filter_last_username);
         var downloader = new DownloadFile();
         if (type == "csv") 
         {
@@ -245,6 +249,11 @@ public class Offers : ComponentBase
         }
         else { 
             await DownloadFile.ExportToFileAsync(JSRuntime, stream, type, "export");                   
+        }
+        }
+        catch (System.Exception ex)
+        {
+            NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = "Αδυναμία export προσφορών" });
         }
     }
 

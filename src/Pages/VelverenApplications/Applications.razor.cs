@@ -27,7 +27,7 @@ namespace Billing.Client.Pages.VelverenApplications
     [Authorize(Roles = "Viewer")]
     [Route("/applications")]
     [Route("/misthotiria")]
-    public partial class Applications
+    public partial class Applications : IDisposable
     {
         protected string pageTitle = "";
 
@@ -161,7 +161,9 @@ namespace Billing.Client.Pages.VelverenApplications
             }
             catch (System.Exception)
             {
-                // On failure, the previous rows, count and stored filters stay as they were.
+                // On failure, the previous rows, count and stored filters stay as they were, and
+                // the next reload fetches again even with the same filters.
+                lastFilter = "/";
                 NotificationService.Notify(new NotificationMessage
                 {
                     Severity = NotificationSeverity.Error,
@@ -318,6 +320,8 @@ namespace Billing.Client.Pages.VelverenApplications
 
         public async void Export(string type)
         {
+            try
+            {
 
             if (count > 100)
             {
@@ -352,6 +356,16 @@ namespace Billing.Client.Pages.VelverenApplications
             else
             {
                 await DownloadFile.ExportToFileAsync(JSRuntime, stream, type, "export");
+            }
+            }
+            catch (Exception ex)
+            {
+                NotificationService.Notify(new NotificationMessage
+                {
+                    Severity = NotificationSeverity.Error,
+                    Summary = $"Σφάλμα",
+                    Detail = $"Αδυναμία export αιτήσεων"
+                });
             }
         }
 
