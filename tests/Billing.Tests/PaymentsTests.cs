@@ -8,8 +8,10 @@ using static Billing.Shared.Payments.PaymentCategory;
 using static Billing.Shared.Payments.PaymentState;
 using static Billing.Shared.Payments.PaymentType;
 using Bunit;
+using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
+using Microsoft.Extensions.DependencyInjection;
 using Radzen;
 using Radzen.Blazor;
 using Xunit;
@@ -53,7 +55,10 @@ namespace Billing.Tests
         [Fact]
         public async Task Bank_sql_and_csv_answer_complete_a_payment_whose_remainder_becomes_a_payment()
         {
-            using var ctx = await SignedIn("admin");
+            using var ctx = new ClientContext(server);
+            UploadParts uploads = null;
+            ctx.Services.AddScoped<IBankHttpRepository>(sp => uploads = new(sp.GetRequiredService<HttpClient>(), sp.GetRequiredService<NavigationManager>()));
+            await ctx.SignIn("admin", "admin123");
             var id = await Create(ctx, "admin", "310000001", PAYMENT_TYPE_ECONOMIC_ORDER, STATE_EXECUTED, 1);
             var bank = ctx.RenderPage<BankPage>();
             Button(bank, "SQL").Click();
@@ -62,6 +67,7 @@ namespace Billing.Tests
             bank.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText($"{id};3;60.00\n{id};9;1", "answer.csv", contentType: "text/csv"));
             Button(bank, "Upload").Click();
             bank.WaitForAssertion(() => Assert.Equal("Γραμμή 2: άγνωστη κατάσταση 9.", Assert.Single(ctx.Get<NotificationService>().Messages).Detail), Wait);
+            Assert.Equal(["content"], Assert.Single(uploads.Names));
             var repo = ctx.Get<IPaymentHttpRepository>();
             var paid = await repo.GetPayment(id);
             Assert.Equal((STATE_COMPLETE, 40m), (paid.PaymentState, paid.Remainder));
@@ -106,16 +112,33 @@ namespace Billing.Tests
             Type(edit, "TaxNumber", tax);
             Type(edit, "Iban", "GR0000");
             Choose(edit, "Λοιπά");
-            edit.Find("form").Submit();
+            // The submit waits for the confirmation: it ends once the dialog is answered.
+            var submitted = edit.Find("form").SubmitAsync();
             if (asks)
             {
                 edit.WaitForAssertion(() => Button(edit, "'Ακυρο").Click(), Wait);
+                await submitted;
                 Assert.Equal(before, (await Find(ctx, tax)).Count);
+                Assert.DoesNotContain("Αδυναμία αποθήκευσης εγγραφής", edit.Markup);
                 return;
             }
             edit.WaitForAssertion(() => Assert.EndsWith("/payments", ctx.Uri), Wait);
             var created = Assert.Single((await Find(ctx, tax)).Results);
             Assert.Equal(PAYMENT_CATEGORY_OTHER, created.PaymentCategory);
+        }
+
+        [Fact]
+        public async Task A_plain_administrator_opens_a_new_payment()
+        {
+            using (var admin = await SignedIn("admin"))
+            {
+                var user = new UserDto { UserName = "plain", IsAdmin = true, IsAuthorized = true, Password = "plain123", ConfirmPassword = "plain123" };
+                (await admin.Get<IUserHttpRepository>().CreateUser(user)).EnsureSuccessStatusCode();
+            }
+            using var ctx = await SignedIn("plain");
+            var list = ctx.RenderPage<PaymentsPage>();
+            list.WaitForAssertion(() => Button(list, "Νέα Πληρωμή").Click(), Wait);
+            list.WaitForAssertion(() => Assert.EndsWith("/payment-edit/0", ctx.Uri), Wait);
         }
 
         [Theory]
@@ -199,6 +222,18 @@ namespace Billing.Tests
             payment.PaymentDetails.Items.Add(new PaymentLineDto { ServiceCode = "DIASRF", Amount = 100m });
             var response = await ctx.Get<IPaymentHttpRepository>().CreatePayment(payment);
             return (await response.Content.ReadFromJsonAsync<PaymentDto>()).Id;
+        }
+
+        /// <summary>The bank repository of the program, keeping the part names of each upload.</summary>
+        private class UploadParts(HttpClient http, NavigationManager navigation) : BankHttpRepository(http, navigation), IBankHttpRepository
+        {
+            public List<string[]> Names { get; } = new();
+
+            public new Task<BankCsvResponseDto> UploadCsv(MultipartFormDataContent content)
+            {
+                Names.Add(content.Select(part => part.Headers.ContentDisposition?.Name?.Trim('"')).ToArray());
+                return base.UploadCsv(content);
+            }
         }
 
         /// <summary>The edit page beside a dialog host, as MainLayout places them.</summary>

@@ -102,12 +102,6 @@ public class Bank : ComponentBase
     {
       BankCsvResponseDto? ber = null!;
       using var content = new MultipartFormDataContent();
-      var fileContent = new StreamContent(file.OpenReadStream(maxPermitedFileSize));
-
-
-      fileContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(file.ContentType);
-
-      content.Add(fileContent);
 
       // The stream must stay open until UploadCsv has sent the request, so the call sits inside
       // this using block. The CSV goes in a part named "content" with the picked file's name.
@@ -136,9 +130,10 @@ public class Bank : ComponentBase
     }
     catch (Exception e)
     {
-      // Any failure, including an oversized file, is only written to the browser console. The user
-      // gets no notification.
-      Console.WriteLine(file.Name + " not uploaded", file.Name, e.Message);
+      // Any failure, including an oversized file, is written to the browser console and shown to
+      // the user.
+      NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = "Αδυναμία αποστολής του αρχείου " + file.Name });
+      Console.WriteLine("{0} not uploaded: {1}", file.Name, e.Message);
       Console.WriteLine(e.StackTrace);
     }
   }

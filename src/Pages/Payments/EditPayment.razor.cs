@@ -138,12 +138,12 @@ namespace Billing.Client.Pages.Payments
                     payment = await PaymentRepo.GetPayment(paymentId);
                     paymentLogs = await PaymentRepo.GetPaymentLogs(paymentId);
                     // An offer is looked up only when the stored tax number has at least 9
-                    // characters. Finding one locks the holder fields, whether or not the lookup
-                    // returned an offer. A null Tax_number throws here.
+                    // characters. Only an offer found locks the holder fields. A null Tax_number
+                    // throws here.
                     if (payment.Tax_number.Length >= 9)
                     {
                         lastOffer = await GetOfferForAfm(payment.Tax_number);
-                        fieldsReadonly = true;
+                        fieldsReadonly = lastOffer != null;
                     }
                     // Both of these run before the combos they touch are built below. Their own
                     // try/catch blocks absorb the resulting errors, and the calls at the end of
@@ -495,8 +495,7 @@ namespace Billing.Client.Pages.Payments
                         {
                             Console.WriteLine("Payment with tax number " + payment.Tax_number + " already exists.");
                             // A duplicate tax number only warns. If the user cancels,
-                            // httpResponseMessage stays null and the branch below reads
-                            // ReasonPhrase from it.
+                            // httpResponseMessage stays null and nothing is reported below.
                             bool? confirm = await DialogService.Confirm($"Υπάρχουν ήδη ({totalCount}) πληρωμές με αυτό το ΑΦΜ. Είστε σίγουρος ότι θέλετε να δημιουργήσετε επιπλέον πληρωμή; ", "Προσοχή", new ConfirmOptions() { CancelButtonText = "'Ακυρο", OkButtonText = "Εντάξει" });
                             if (confirm == true)
                             {
@@ -519,7 +518,7 @@ namespace Billing.Client.Pages.Payments
                         NavigationManager.NavigateTo("/payments", false, false);
 
                     }
-                    else
+                    else if (httpResponseMessage != null)
                     {
                         NotificationService.Notify(new NotificationMessage() { Severity = NotificationSeverity.Error, Summary = "Error", Detail = httpResponseMessage.ReasonPhrase });
                     }
@@ -758,11 +757,13 @@ namespace Billing.Client.Pages.Payments
             try
             {
                 await checkIban();
-                // The IBAN alert here only informs. Validation still goes on to the type check and
-                // the selection check.
+                // An IBAN of another bank fails the validation, as do the type check and the
+                // selection check.
                 if (isIbanValid == false && payment.PaymentType != PaymentType.PAYMENT_TYPE_FORTHWITH)
                 {
                     await DialogService.Alert("Το IBAN δεν ανήκει στην τράπεζα Πειραιώς.", "Μη αποδεκτός συνδιασμός", null);
+
+                    return false;
 
                 }
 

@@ -183,6 +183,8 @@ namespace Billing.Client.Pages.Payments
             }
             catch (Exception ex)
             {
+                // A failed load is fetched again on the next reload, even with the same filters.
+                lastFilter = "/";
                 NotificationService.Notify(new NotificationMessage
                     { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = $"Αδυναμία εμφάνισης Πληρωμών" });
             }
@@ -323,12 +325,11 @@ namespace Billing.Client.Pages.Payments
         }
 
         /// <summary>
-        /// Checks the two roles again when clicked rather than reading AllowAddEditPayment. Only
-        /// the KYD admin and KYD employee roles are passed here.
+        /// Checks the roles of AllowAddEditPayment again when clicked rather than reading it.
         /// </summary>
         protected async Task AddButtonClick(MouseEventArgs args)
         {
-            if (await AuthHelper.IsAuthenticatedAsRole(AuthState, new string[] { UserAuthHelper.KYDAdminRole, UserAuthHelper.KYDEmployeeRole }))
+            if (await AuthHelper.IsAuthenticatedAsRole(AuthState, new string[] { UserAuthHelper.AdministratorRole, UserAuthHelper.KYDAdminRole, UserAuthHelper.KYDEmployeeRole }))
             {
                 NavigationManager.NavigateTo("/payment-edit/0", forceLoad:false, replace:false);
             }
@@ -433,10 +434,11 @@ namespace Billing.Client.Pages.Payments
 
         protected async Task OnSendToBankChange(PaymentDto payment, bool value)
         {
+            var previousState = payment.PaymentState;
             try
             {
                 // Checked means BankPending and unchecked means VelverenReady. The row object is
-                // changed before the request is sent.
+                // changed before the request is sent, and given its state back when that fails.
                 payment.PaymentState = value == true ? (short)PaymentState.BankPending : (short)PaymentState.VelverenReady;
 
                 HttpResponseMessage? responseMessage = null;
@@ -449,13 +451,17 @@ namespace Billing.Client.Pages.Payments
                 }
                 else
                 {
+                    payment.PaymentState = previousState;
                     NotificationService.Notify(new NotificationMessage
                         { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = responseMessage.ReasonPhrase });
                 }
             }
             catch (Exception ex)
             {
+                payment.PaymentState = previousState;
                 errorVisible = true;
+                NotificationService.Notify(new NotificationMessage
+                { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = "Αδυναμία αποστολής Πληρωμής στην Τράπεζα" });
             }
         }
 
@@ -636,7 +642,8 @@ namespace Billing.Client.Pages.Payments
         /// </summary>
         public async void Export(string type)
         {
-
+            try
+            {
             Stream data = await PaymentRepo.GetPaymentsExport(type, filter_last_org_id, filter_last_tax_number,  filter_last_name, filter_last_username, filter_last_paymentState, filter_last_paymentType, filter_last_paymentCategory,filter_last_dateCreated, filter_last_dateBank, exportColumns);
             DownloadFile downloadFile = new DownloadFile();
 
@@ -651,6 +658,12 @@ namespace Billing.Client.Pages.Payments
                 
             }
           
+            }
+            catch (Exception ex)
+            {
+                NotificationService.Notify(new NotificationMessage
+                { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = "Αδυναμία export Πληρωμών" });
+            }
         }
 
 
@@ -683,8 +696,9 @@ namespace Billing.Client.Pages.Payments
 
         /// <summary>
         /// Updates run one at a time in selection order. Each success clears lastFilter and reloads
-        /// the grid. A failed response shows its reason phrase and the loop moves on. An exception
-        /// stops the loop, and updates already sent stay applied.
+        /// the grid. A failed response gives the row its state back, shows its reason phrase and the
+        /// loop moves on. An exception stops the loop with a notification, and updates already sent
+        /// stay applied.
         /// </summary>
         protected async Task ProcessSelectedPayments()
         {
@@ -693,6 +707,7 @@ namespace Billing.Client.Pages.Payments
                 foreach (var payment in selectedPayments)
                 {
                     // The state is set on the selected row object itself before it is sent.
+                    var previousState = payment.PaymentState;
                     payment.PaymentState = (short)PaymentState.BankPending;
 
                     HttpResponseMessage? responseMessage = null;
@@ -706,6 +721,7 @@ namespace Billing.Client.Pages.Payments
                     }
                     else
                     {
+                        payment.PaymentState = previousState;
                         NotificationService.Notify(new NotificationMessage
                         { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = responseMessage.ReasonPhrase });
                     }
@@ -715,6 +731,8 @@ namespace Billing.Client.Pages.Payments
             catch (Exception ex)
             {
                 errorVisible = true;
+                NotificationService.Notify(new NotificationMessage
+                { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = "Αδυναμία αποστολής Πληρωμών στην Τράπεζα" });
             }
         }
 
