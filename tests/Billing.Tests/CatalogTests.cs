@@ -56,7 +56,7 @@ namespace Billing.Tests
             using var ctx = new ClientContext(server);
             await ctx.SignIn("admin", "admin123");
             await ctx.Get<IUserHttpRepository>().CreateUser(new UserDto { UserName = "gone.user", Password = "gone123", ConfirmPassword = "gone123" });
-            var dialogs = ctx.Render<RadzenDialog>();
+            var dialogs = ctx.RenderPage<RadzenDialog>();
             var page = ctx.RenderPage<Users>();
             page.WaitForAssertion(() => Assert.Contains("gone.user", Rows(page)), Wait);
             // The page reloads its grid once the organisations are in; filter after that.
@@ -64,6 +64,13 @@ namespace Billing.Tests
 
             await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }));
             page.WaitForAssertion(() => Assert.Equal("employee", Assert.Single(Rows(page))), Wait);
+            // A user added under the filter leaves the list filtered.
+            Task add = null;
+            await Act(() => (add = page.FindAll("button").First(b => b.TextContent.Contains("Προσθήκη")).ClickAsync(new())).IsFaulted ? add : Task.CompletedTask);
+            dialogs.WaitForElement("input[name=UserName]", Wait).Change("added.user");
+            dialogs.Find("form").Submit();
+            await add;
+            Assert.Equal("employee", Assert.Single(Rows(page)));
 
             await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "" }));
             page.WaitForAssertion(() => Assert.Contains("gone.user", Rows(page)), Wait);

@@ -195,7 +195,7 @@ namespace Billing.Client.Pages.Misthotiria
             }
             catch (Exception e)
             {
-
+                NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = $"Αδυναμία αποθήκευσης μισθωτηρίου σε Word." });
             }
 
             ds.Close(true);

@@ -88,7 +88,7 @@ namespace Billing.Client.Pages.Pricelist
             // The Documents fieldset binds Documents.IsEnabled, IsUnitValue and Items directly. A
             // missing block is replaced with an empty one so the form can render and the save
             // sends a populated object.
-            if (pricelist.BillingInfo.Documents == null)
+            if (pricelist != null && pricelist.BillingInfo.Documents == null)
             {
                 pricelist.BillingInfo.Documents = new BillingOptionalItem();
             }

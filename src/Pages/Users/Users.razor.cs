@@ -19,7 +19,7 @@ namespace Billing.Client.Pages.Users
 {
     [Route("/users")]
     [Authorize(Roles = "Administrator,kyd_admin")]
-    public partial class Users
+    public partial class Users : IDisposable
     {
         [Inject]
         protected IJSRuntime JSRuntime { get; set; }
@@ -114,6 +114,8 @@ namespace Billing.Client.Pages.Users
             }
             catch (Exception ex)
             {
+                // A failed load is fetched again on the next reload, even with the same filters.
+                lastFilter = "";
                 NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = $"Αδυναμία εμφάνισης Χρηστών" });
             }
         }
@@ -213,8 +215,10 @@ namespace Billing.Client.Pages.Users
 
 
                 // A new account is not in the loaded list, so the data is fetched again before the
-                // grid is reloaded, whatever the dialog returned.
+                // grid is reloaded, whatever the dialog returned; the cleared key makes the reload
+                // fetch it once more under the active filters.
                 await RefreshData();
+                lastFilter = "";
                 await grid0.Reload();
             }
 
@@ -319,6 +323,8 @@ namespace Billing.Client.Pages.Users
 
         public async void Export(string type)
         {
+            try
+            {
             // may have to pass the filter value as well
             var fileStream = await UserRepo.GetUsersExport(type, filter_last_username, filter_last_org_id);
 
@@ -336,6 +342,11 @@ namespace Billing.Client.Pages.Users
             else
             {
                 await DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
+            }
+            }
+            catch (Exception ex)
+            {
+                NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = $"Αδυναμία export Χρηστών" });
             }
         }
 
