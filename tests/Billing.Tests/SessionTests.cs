@@ -3,13 +3,19 @@ using Billing.Client.Auth;
 using Billing.Client.HttpRepository;
 using Billing.Client.Pages;
 using Index = Billing.Client.Pages.Index;
+using Billing.Client.Pages.Bank;
+using Billing.Client.Pages.Offers;
+using Billing.Client.Pages.Payments;
 using Billing.Client.Pages.Users;
+using Billing.Client.Pages.VelverenApplications;
 using Billing.Client.Shared;
 using Billing.Shared.DataTranferObjects;
 using Blazored.LocalStorage;
 using Bunit;
 using Microsoft.AspNetCore.Components.Authorization;
+using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.Extensions.DependencyInjection;
+using Radzen;
 using Xunit;
 
 namespace Billing.Tests
@@ -147,6 +153,49 @@ namespace Billing.Tests
             await Assert.ThrowsAnyAsync<Exception>(() => ctx.Get<IUserHttpRepository>().GetUsers());
             Assert.EndsWith("/unauthorized", ctx.Uri);
         }
+
+        /// <summary>The pages register the 401 redirect while they are open and release it when they close.</summary>
+        [Theory]
+        [InlineData(typeof(Offers))]
+        [InlineData(typeof(Applications))]
+        [InlineData(typeof(Users))]
+        public async Task A_closed_page_leaves_no_401_redirect_behind(Type pageType)
+        {
+            using var ctx = new ClientContext(server);
+            var signedIn = await ctx.SignIn("admin", "admin123");
+            var page = Render(ctx, pageType);
+            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tr.rz-data-row")), TimeSpan.FromSeconds(10));
+            await ctx.DisposeComponentsAsync();
+            ctx.Get<HttpClient>().DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("bearer", signedIn.Token + "x");
+
+            await Assert.ThrowsAnyAsync<Exception>(() => ctx.Get<IUserHttpRepository>().GetUsers());
+            Assert.DoesNotContain("/unauthorized", ctx.Uri);
+        }
+
+        /// <summary>An export or an upload that finds the server gone tells the user so.</summary>
+        [Theory]
+        [InlineData(typeof(Offers), "Export XLS", "Αδυναμία export")]
+        [InlineData(typeof(Applications), "Export Δικαιώματα", "Αδυναμία export")]
+        [InlineData(typeof(Users), "Export Χρηστών", "Αδυναμία export")]
+        [InlineData(typeof(Payments), "Export XLS", "Αδυναμία export")]
+        [InlineData(typeof(Bank), "Upload", "Αδυναμία αποστολής")]
+        public async Task A_request_that_finds_the_server_gone_is_reported(Type pageType, string button, string message)
+        {
+            var gone = new ServerFixture();
+            using var ctx = new ClientContext(gone);
+            await ctx.SignIn("admin", "admin123");
+            var page = Render(ctx, pageType);
+            page.WaitForAssertion(() => Assert.True(pageType == typeof(Bank) || page.FindAll("tr.rz-data-row").Count > 0), TimeSpan.FromSeconds(10));
+            if (pageType == typeof(Bank))
+                page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("1;3;1.00", "answer.csv", contentType: "text/csv"));
+            gone.Dispose();
+
+            page.FindAll("button").Last(b => b.TextContent.Contains(button)).Click();
+            await ClientContext.Until(() => ctx.Get<NotificationService>().Messages.Any(m => m.Detail.StartsWith(message)));
+        }
+
+        private static IRenderedComponent<CascadingAuthenticationState> Render(ClientContext ctx, Type pageType) =>
+            ctx.Render<CascadingAuthenticationState>(p => p.AddChildContent(b => { b.OpenComponent(0, pageType); b.CloseComponent(); }));
 
         [Fact]
         public async Task RegisterUser_adds_a_user_once()
