@@ -71,6 +71,13 @@ namespace Billing.Tests
             dialogs.Find("form").Submit();
             await add;
             Assert.Equal("employee", Assert.Single(Rows(page)));
+            // An edit saved in the row's dialog shows in the list.
+            Task edit = null;
+            await Act(() => (edit = page.Find("tr.rz-data-row[aria-rowindex] button").ClickAsync(new())).IsFaulted ? edit : Task.CompletedTask);
+            dialogs.WaitForAssertion(() => dialogs.Find("input[name=Name][value='Νικόλαος Δημητρίου']").Change("Νικόλαος Δ. Δημητρίου"), Wait);
+            dialogs.Find("form").Submit();
+            await edit;
+            Assert.Contains("Νικόλαος Δ. Δημητρίου", page.Find("tr.rz-data-row[aria-rowindex]").TextContent);
 
             await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "" }));
             page.WaitForAssertion(() => Assert.Contains("gone.user", Rows(page)), Wait);

@@ -178,6 +178,7 @@ namespace Billing.Tests
         [InlineData(typeof(Applications), "Export Δικαιώματα", "Αδυναμία export")]
         [InlineData(typeof(Users), "Export Χρηστών", "Αδυναμία export")]
         [InlineData(typeof(Payments), "Export XLS", "Αδυναμία export")]
+        [InlineData(typeof(Payments), "-> Τράπεζα", "Αδυναμία αποστολής")]
         [InlineData(typeof(Bank), "Upload", "Αδυναμία αποστολής")]
         public async Task A_request_that_finds_the_server_gone_is_reported(Type pageType, string button, string message)
         {
@@ -188,6 +189,8 @@ namespace Billing.Tests
             page.WaitForAssertion(() => Assert.True(pageType == typeof(Bank) || page.FindAll("tr.rz-data-row").Count > 0), TimeSpan.FromSeconds(10));
             if (pageType == typeof(Bank))
                 page.FindComponent<InputFile>().UploadFiles(InputFileContent.CreateFromText("1;3;1.00", "answer.csv", contentType: "text/csv"));
+            if (button == "-> Τράπεζα")
+                page.Find("tr.rz-data-row td").Click();
             gone.Dispose();
 
             page.FindAll("button").Last(b => b.TextContent.Contains(button)).Click();
