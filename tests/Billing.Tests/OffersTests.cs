@@ -1,4 +1,3 @@
-using System.Text;
 using Billing.Client.HttpRepository;
 using Billing.Client.Pages.Offers;
 using Billing.Client.Pages.VelverenApplications;
@@ -103,9 +102,9 @@ namespace Billing.Tests
             var applications = ctx.Get<IVelverenHttpRepository>();
             var offers = ctx.Get<IOfferHttpRepository>();
             Assert.Equal(["387704963"], (await applications.GetApplications(name: "Ιωάννα & ΣΙΑ")).Results.Select(a => a.Tax_number));
-            Assert.Equal(["387704963"], TaxNumbers(await applications.GetApplicationsExport("csv", name: "Ιωάννα & ΣΙΑ")).Distinct());
+            Assert.Equal(["387704963"], Column(await applications.GetApplicationsExport("csv", name: "Ιωάννα & ΣΙΑ"), 1).Distinct());
             Assert.Equal(["387704963"], (await offers.GetOffers(true, "", "Ιωάννα & ΣΙΑ")).Results.Select(o => o.Tax_number));
-            Assert.Equal(["387704963"], TaxNumbers(await offers.GetOffersExport("csv", "", "Ιωάννα & ΣΙΑ")));
+            Assert.Equal(["387704963"], Column(await offers.GetOffersExport("csv", "", "Ιωάννα & ΣΙΑ"), 1));
         }
 
         [Fact]
@@ -123,9 +122,9 @@ namespace Billing.Tests
             list.WaitForAssertion(() => Assert.DoesNotContain("791274606", list.Markup), Wait);
             Button(list, "Export CSV").Click();
             await ClientContext.Until(() => files.Files.Count > 0);
-            var rows = Encoding.UTF8.GetString(files.Files["export.csv"]).Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).ToList();
-            Assert.NotEmpty(rows);
-            Assert.All(rows, row => Assert.Equal("kyd", row.Split(';')[7]));
+            var userNames = Column(new MemoryStream(files.Files["export.csv"]), 7);
+            Assert.NotEmpty(userNames);
+            Assert.All(userNames, name => Assert.Equal("kyd", name));
         }
 
         [Fact]
@@ -243,9 +242,9 @@ namespace Billing.Tests
             return await ctx.Get<IOfferHttpRepository>().CreateOffer(offer);
         }
 
-        /// <summary>The second column (the tax number) of each row of an exported CSV.</summary>
-        private static string[] TaxNumbers(Stream csv) =>
-            new StreamReader(csv).ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(row => row.Split(';')[1]).ToArray();
+        /// <summary>One column of each row of an exported CSV, the header row left out.</summary>
+        private static string[] Column(Stream csv, int index) =>
+            new StreamReader(csv).ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1).Select(row => row.Split(';')[index]).ToArray();
 
         private static AngleSharp.Dom.IElement Button<T>(IRenderedComponent<T> page, string text) where T : IComponent =>
             page.FindAll("button").First(b => b.TextContent.Contains(text));
