@@ -10,7 +10,6 @@ using Bunit.Rendering;
 using Radzen;
 using Radzen.Blazor;
 using Xunit;
-using AddPricelist = Billing.Client.Billing_Client.Pages.Pricelist.AddPricelist;
 
 namespace Billing.Tests
 {
