@@ -36,77 +36,77 @@ namespace Billing.Client.Components
         [Inject]
         public IAuthenticationService AuthenticationService { get; set; }
 
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<AuthorizeView>(0);
-            __builder.AddAttribute(1, "Authorized", (RenderFragment<AuthenticationState>)(context => __builder2 =>
+            builder.OpenComponent<AuthorizeView>(0);
+            builder.AddAttribute(1, "Authorized", (RenderFragment<AuthenticationState>)(context => authorized =>
             {
-                __builder2.OpenComponent<RadzenRow>(2);
-                __builder2.AddAttribute(3, "Gap", "1rem");
-                __builder2.AddAttribute(4, "ChildContent", (RenderFragment)(__builder3 =>
+                authorized.OpenComponent<RadzenRow>(2);
+                authorized.AddAttribute(3, "Gap", "1rem");
+                authorized.AddAttribute(4, "ChildContent", (RenderFragment)(row =>
                 {
-                    __builder3.OpenComponent<RadzenColumn>(5);
-                    __builder3.AddAttribute(6, "Size", (int?)2);
-                    __builder3.AddAttribute(7, "ChildContent", (RenderFragment)(__builder4 =>
+                    row.OpenComponent<RadzenColumn>(5);
+                    row.AddAttribute(6, "Size", (int?)2);
+                    row.AddAttribute(7, "ChildContent", (RenderFragment)(column =>
                     {
-                        __builder4.OpenComponent<RadzenStack>(8);
-                        __builder4.AddAttribute(9, "Orientation", Orientation.Horizontal);
-                        __builder4.AddAttribute(10, "AlignItems", AlignItems.Center);
-                        __builder4.AddAttribute(11, "Gap", "0.2rem");
-                        __builder4.AddAttribute(12, "Wrap", FlexWrap.NoWrap);
-                        __builder4.AddAttribute(13, "ChildContent", (RenderFragment)(__builder5 =>
+                        column.OpenComponent<RadzenStack>(8);
+                        column.AddAttribute(9, "Orientation", Orientation.Horizontal);
+                        column.AddAttribute(10, "AlignItems", AlignItems.Center);
+                        column.AddAttribute(11, "Gap", "0.2rem");
+                        column.AddAttribute(12, "Wrap", FlexWrap.NoWrap);
+                        column.AddAttribute(13, "ChildContent", (RenderFragment)(stack =>
                         {
-                            __builder5.OpenElement(14, "button");
+                            stack.OpenElement(14, "button");
                             // The name button is hidden, not left out, when there is no user name,
                             // so the element reference and its tooltip handler stay in place.
-                            __builder5.AddAttribute(15, "hidden", string.IsNullOrEmpty(GetUserName(context)));
+                            stack.AddAttribute(15, "hidden", string.IsNullOrEmpty(GetUserName(context)));
                             // The tooltip shows the organisation on the left of the button; its
                             // text comes from the authentication service, not from the token
                             // claims.
-                            __builder5.AddAttribute(16, "onmouseenter", EventCallback.Factory.Create<EventArgs>(this, args => ShowTooltip(htmlButton, context, new TooltipOptions() { Position = TooltipPosition.Left })));
-                            __builder5.AddElementReferenceCapture(17, value => htmlButton = value);
-                            __builder5.AddContent(18, GetUserName(context));
-                            __builder5.AddMarkupContent(19, "<br>");
-                            __builder5.AddContent(20, GetName(context));
-                            __builder5.CloseElement();
-                            __builder5.AddMarkupContent(21, "\r\n\r\n                    ");
-                            __builder5.OpenElement(22, "button");
-                            __builder5.AddAttribute(23, "class", "btn btn-sm btn-primary text-white");
-                            __builder5.AddAttribute(24, "title", "Account");
-                            __builder5.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AccountClick));
-                            __builder5.AddMarkupContent(26, "<span class=\"oi oi-key\"></span>");
-                            __builder5.CloseElement();
-                            __builder5.AddMarkupContent(27, "\r\n                    ");
-                            __builder5.OpenElement(28, "button");
-                            __builder5.AddAttribute(29, "class", "btn btn-sm btn-danger");
-                            __builder5.AddAttribute(30, "title", "Logout");
-                            __builder5.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LogoutClick));
-                            __builder5.AddMarkupContent(32, "<span class=\"oi oi-account-logout\"></span>");
-                            __builder5.CloseElement();
-                            __builder5.AddMarkupContent(33, "\r\n                    ");
-                            __builder5.OpenElement(34, "button");
-                            __builder5.AddAttribute(35, "class", "btn btn-sm btn-info");
-                            __builder5.AddAttribute(36, "title", "About");
-                            __builder5.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AboutClick));
-                            __builder5.AddMarkupContent(38, "<span class=\"oi oi-info\"></span>");
-                            __builder5.CloseElement();
+                            stack.AddAttribute(16, "onmouseenter", EventCallback.Factory.Create<EventArgs>(this, args => ShowTooltip(htmlButton, context, new TooltipOptions() { Position = TooltipPosition.Left })));
+                            stack.AddElementReferenceCapture(17, value => htmlButton = value);
+                            stack.AddContent(18, GetUserName(context));
+                            stack.AddMarkupContent(19, "<br>");
+                            stack.AddContent(20, GetName(context));
+                            stack.CloseElement();
+                            stack.AddMarkupContent(21, "\r\n\r\n                    ");
+                            stack.OpenElement(22, "button");
+                            stack.AddAttribute(23, "class", "btn btn-sm btn-primary text-white");
+                            stack.AddAttribute(24, "title", "Account");
+                            stack.AddAttribute(25, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AccountClick));
+                            stack.AddMarkupContent(26, "<span class=\"oi oi-key\"></span>");
+                            stack.CloseElement();
+                            stack.AddMarkupContent(27, "\r\n                    ");
+                            stack.OpenElement(28, "button");
+                            stack.AddAttribute(29, "class", "btn btn-sm btn-danger");
+                            stack.AddAttribute(30, "title", "Logout");
+                            stack.AddAttribute(31, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LogoutClick));
+                            stack.AddMarkupContent(32, "<span class=\"oi oi-account-logout\"></span>");
+                            stack.CloseElement();
+                            stack.AddMarkupContent(33, "\r\n                    ");
+                            stack.OpenElement(34, "button");
+                            stack.AddAttribute(35, "class", "btn btn-sm btn-info");
+                            stack.AddAttribute(36, "title", "About");
+                            stack.AddAttribute(37, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, AboutClick));
+                            stack.AddMarkupContent(38, "<span class=\"oi oi-info\"></span>");
+                            stack.CloseElement();
                         }));
-                        __builder4.CloseComponent();
+                        column.CloseComponent();
                     }));
-                    __builder3.CloseComponent();
+                    row.CloseComponent();
                 }));
-                __builder2.CloseComponent();
+                authorized.CloseComponent();
             }));
-            __builder.AddAttribute(39, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => __builder2 =>
+            builder.AddAttribute(39, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => notAuthorized =>
             {
-                __builder2.OpenElement(40, "button");
-                __builder2.AddAttribute(41, "class", "btn btn-sm btn-success");
-                __builder2.AddAttribute(42, "title", "Login");
-                __builder2.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoginClick));
-                __builder2.AddMarkupContent(44, "<span class=\"oi oi-account-login\"></span>");
-                __builder2.CloseElement();
+                notAuthorized.OpenElement(40, "button");
+                notAuthorized.AddAttribute(41, "class", "btn btn-sm btn-success");
+                notAuthorized.AddAttribute(42, "title", "Login");
+                notAuthorized.AddAttribute(43, "onclick", EventCallback.Factory.Create<MouseEventArgs>(this, LoginClick));
+                notAuthorized.AddMarkupContent(44, "<span class=\"oi oi-account-login\"></span>");
+                notAuthorized.CloseElement();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
         /// <summary>

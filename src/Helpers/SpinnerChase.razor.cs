@@ -9,10 +9,10 @@ namespace Billing.Client.Helpers
     /// </summary>
     public class SpinnerChase : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<div class=\"sk-chase sk-center\" b-vey3hdvr4w><div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div></div>\r\n\r\n");
-            __builder.AddMarkupContent(1, "<div class=\"h3 text-center\" b-vey3hdvr4w><strong b-vey3hdvr4w>Φορτώνει...</strong></div>");
+            builder.AddMarkupContent(0, "<div class=\"sk-chase sk-center\" b-vey3hdvr4w><div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div>\r\n        <div class=\"sk-chase-dot\" b-vey3hdvr4w></div></div>\r\n\r\n");
+            builder.AddMarkupContent(1, "<div class=\"h3 text-center\" b-vey3hdvr4w><strong b-vey3hdvr4w>Φορτώνει...</strong></div>");
         }
     }
 }

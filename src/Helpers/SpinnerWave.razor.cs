@@ -9,10 +9,10 @@ namespace Billing.Client.Helpers
     /// </summary>
     public class SpinnerWave : ComponentBase
     {
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.AddMarkupContent(0, "<div class=\"modal-overlay\" b-vxqt9vacfc><div class=\"sk-wave sk-center\" b-vxqt9vacfc><div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div></div></div>\r\n\r\n");
-            __builder.AddMarkupContent(1, "<div class=\"h3 text-center\" b-vxqt9vacfc><strong b-vxqt9vacfc>Φορτώνει...</strong></div>");
+            builder.AddMarkupContent(0, "<div class=\"modal-overlay\" b-vxqt9vacfc><div class=\"sk-wave sk-center\" b-vxqt9vacfc><div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div>\r\n        <div class=\"sk-wave-rect\" b-vxqt9vacfc></div></div></div>\r\n\r\n");
+            builder.AddMarkupContent(1, "<div class=\"h3 text-center\" b-vxqt9vacfc><strong b-vxqt9vacfc>Φορτώνει...</strong></div>");
         }
     }
 }
