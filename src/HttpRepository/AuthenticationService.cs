@@ -107,9 +107,9 @@ namespace Billing.Client.HttpRepository
             var refreshToken = await localStorage.GetItemAsync<string>("refreshToken");
 
             var tokenDto = JsonSerializer.Serialize(new RefreshTokenDto { Token = token, RefreshToken = refreshToken });
-            var response = new StringContent(tokenDto, Encoding.UTF8, "application/json");
+            var content = new StringContent(tokenDto, Encoding.UTF8, "application/json");
 
-            var refreshResult = await httpClient.PostAsync("token/refresh", response);
+            var refreshResult = await httpClient.PostAsync("token/refresh", content);
             string refreshContent = await refreshResult.Content.ReadAsStringAsync();
 
             // Deserializing runs before the status check, so a non-JSON error body throws a

@@ -14,6 +14,6 @@ namespace Billing.Client.HttpRepository
         Task<HttpResponseMessage> UpdateUserPassword(UserDto user);
         Task<HttpResponseMessage> DeleteUser(int id);
         Task<Stream> GetUsersExport
-               (string type, string first_name = null, int? organizationId = null);
+               (string type, string username = null, int? organizationId = null);
     }
 }

@@ -121,16 +121,16 @@ namespace Billing.Client.HttpRepository
         /// Returns the response body stream, which belongs to the caller, who must dispose it.
         /// </summary>
         public async Task<Stream> GetUsersExport
-               (string type, string first_name = null, int? organizationId = null)
+               (string type, string username = null, int? organizationId = null)
         {
             var request_Uri = new StringBuilder();
 
             request_Uri.Append(httpClient.BaseAddress).Append("users/export?");
             // type is required: a null value throws before any request is sent.
             request_Uri.Append(Uri.EscapeDataString("type") + "=").Append(type.ToString()).Append("&");
-            if (first_name != null)
+            if (username != null)
             {
-                request_Uri.Append(Uri.EscapeDataString("id") + "=").Append(Uri.EscapeDataString(first_name)).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("id") + "=").Append(Uri.EscapeDataString(username)).Append("&");
             }
             if (organizationId != null)
             {

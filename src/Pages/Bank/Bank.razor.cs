@@ -97,28 +97,28 @@ public class Bank : ComponentBase
     string filename = file.Name;
     // 2147483648 bytes is 2 GiB (2^31). OpenReadStream throws for a larger file, and that lands in
     // the catch below.
-    long maxPermitedFileSize = 2147483648;
+    long maxPermittedFileSize = 2147483648;
     try
     {
-      BankCsvResponseDto? ber = null!;
+      BankCsvResponseDto? bankResponse = null!;
       using var content = new MultipartFormDataContent();
 
       // The stream must stay open until UploadCsv has sent the request, so the call sits inside
       // this using block. The CSV goes in a part named "content" with the picked file's name.
-      using (Stream fileStream = file.OpenReadStream(maxPermitedFileSize))
+      using (Stream fileStream = file.OpenReadStream(maxPermittedFileSize))
       {
         content.Add(content: new StreamContent(fileStream), name: "content", fileName: filename);
-        ber = await BankRepo.UploadCsv(content);
+        bankResponse = await BankRepo.UploadCsv(content);
 
       }
 
 
       // A null response or a valid one ends silently. Each server error message becomes its own
       // error notification.
-      if (ber is not null && !ber.IsValid)
+      if (bankResponse is not null && !bankResponse.IsValid)
       {
 
-        foreach (string err in ber.ErrorMessages)
+        foreach (string err in bankResponse.ErrorMessages)
         {
           NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = "Error", Detail = err });
 

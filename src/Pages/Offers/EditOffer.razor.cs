@@ -133,8 +133,8 @@ namespace Billing.Client.Pages.Offers
                 // price bounds are read from it.
                 await velverenUniverseStore.GetConfigData();
 
-                var resOffer = await PricelistRepo.GetPricelists();
-                this.pricelists = resOffer.ToList();
+                var results = await PricelistRepo.GetPricelists();
+                this.pricelists = results.ToList();
 
                 if (pricelists.Count > 0)
                 {

@@ -207,7 +207,7 @@ public class Offers : ComponentBase, IDisposable
     /// True means the edit and delete buttons are shown. That holds for administrators, PELMELOR
     /// administrators, and the user who owns the offer.
     /// </summary>
-    protected bool isOfferReadOnly(OfferDto offer)
+    protected bool isOfferEditable(OfferDto offer)
     {
         if (UserIsAdmin || UserIsPELMELORAdmin || offer.UserId == AuthenticationService.AuthUser.Id)
         {
@@ -519,7 +519,7 @@ public class Offers : ComponentBase, IDisposable
                     actions.AddAttribute(118, "Variant", Variant.Flat);
                     // Same visibility rule for edit and delete. Each handler still re-checks the
                     // roles before acting.
-                    actions.AddAttribute(119, "Visible", isOfferReadOnly(offer));
+                    actions.AddAttribute(119, "Visible", isOfferEditable(offer));
                     actions.AddAttribute(120, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => GridEditButtonClick(args, offer)));
                     // Stops the button click from bubbling to the surrounding row.
                     actions.AddEventStopPropagationAttribute(121, "onclick", true);
@@ -531,7 +531,7 @@ public class Offers : ComponentBase, IDisposable
                     actions.AddAttribute(125, "Size", ButtonSize.Medium);
                     actions.AddAttribute(126, "Shade", Shade.Default);
                     actions.AddAttribute(127, "Variant", Variant.Flat);
-                    actions.AddAttribute(128, "Visible", isOfferReadOnly(offer));
+                    actions.AddAttribute(128, "Visible", isOfferEditable(offer));
                     actions.AddAttribute(129, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => GridDeleteButtonClick(args, offer)));
                     actions.AddEventStopPropagationAttribute(130, "onclick", true);
                     actions.CloseComponent();

@@ -149,7 +149,7 @@ namespace Billing.Client.Pages.Payments
                     // try/catch blocks absorb the resulting errors, and the calls at the end of
                     // this method repeat the work once the lists exist.
                     UpdatePaymentTypeButton();
-                    UpdatePayementStateCombo();
+                    UpdatePaymentStateCombo();
                 }
                 services = await ProductServiceRepo.GetProductServices(false);
                 servicesCombo = services.Select(t => new { ServiceName = t.ServiceCode + "-" + t.Name, ServiceCode = t.ServiceCode });
@@ -235,9 +235,9 @@ namespace Billing.Client.Pages.Payments
                 // Non-interactive validation only recomputes the flags. It raises no confirm
                 // dialogs or navigation while the page loads.
                 await ValidateSelections(false);
-                UpdatePayementTypeCombo();
+                UpdatePaymentTypeCombo();
                 UpdateServiceCombo();
-                UpdatePayementStateCombo();
+                UpdatePaymentStateCombo();
 
 
             }
@@ -716,13 +716,13 @@ namespace Billing.Client.Pages.Payments
 
         protected async Task PaymentStateChange(object obj)
         {
-            UpdatePayementStateCombo();
-            UpdatePayementTypeCombo();
+            UpdatePaymentStateCombo();
+            UpdatePaymentTypeCombo();
         }
 
         protected async Task PaymentCategoryChange(object obj)
         {
-            UpdatePayementTypeCombo();
+            UpdatePaymentTypeCombo();
         }
 
         protected async Task PaymentTypeChange(object obj)
@@ -730,8 +730,8 @@ namespace Billing.Client.Pages.Payments
             try
             {
                 UpdatePaymentTypeButton();
-                UpdatePayementStateCombo();
-                UpdatePayementTypeCombo();
+                UpdatePaymentStateCombo();
+                UpdatePaymentTypeCombo();
 
             }
             catch (Exception ex)
@@ -933,8 +933,8 @@ namespace Billing.Client.Pages.Payments
                 }
 
                 UpdateServiceCombo();
-                UpdatePayementTypeCombo();
-                UpdatePayementStateCombo();
+                UpdatePaymentTypeCombo();
+                UpdatePaymentStateCombo();
 
 
             }
@@ -1074,7 +1074,7 @@ namespace Billing.Client.Pages.Payments
 
         }
 
-        protected bool IsButtonSubmitVisible()
+        protected bool IsButtonSubmitDisabled()
         {
             // If payment is new it is editable.
             // Editable also if payment is executed / error / completed (for banks or direct transfers)
@@ -1100,7 +1100,7 @@ namespace Billing.Client.Pages.Payments
 
         }
 
-        protected void UpdatePayementStateCombo()
+        protected void UpdatePaymentStateCombo()
         {
             try
             {
@@ -1134,11 +1134,11 @@ namespace Billing.Client.Pages.Payments
             }
             catch (Exception ex)
             {
-                Console.WriteLine("Error in UpdatePayementStateCombo: " + ex.Message);
+                Console.WriteLine("Error in UpdatePaymentStateCombo: " + ex.Message);
             }
         }
 
-        protected void UpdatePayementTypeCombo()
+        protected void UpdatePaymentTypeCombo()
         {
 
             // Immediate payment cannot be chosen while the state is DELETED. Every other state
@@ -1497,7 +1497,7 @@ namespace Billing.Client.Pages.Payments
                 fieldset.OpenComponent<RadzenButton>(217);
                 fieldset.AddAttribute(218, "ButtonStyle", ButtonStyle.Primary);
                 fieldset.AddAttribute(219, "Icon", "write");
-                fieldset.AddAttribute(220, "Text", GetCreateViewPayementButtonName());
+                fieldset.AddAttribute(220, "Text", GetCreateViewPaymentButtonName());
                 fieldset.AddAttribute(221, "Style", "margin-right: 0.5rem");
                 fieldset.AddAttribute(222, "Variant", Variant.Flat);
                 fieldset.AddAttribute(223, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, PrintOrderButtonClick));
@@ -1687,7 +1687,7 @@ namespace Billing.Client.Pages.Payments
             form.AddAttribute(347, "ButtonType", ButtonType.Submit);
             form.AddAttribute(348, "Icon", "save");
             form.AddAttribute(349, "Text", "Αποθήκευση");
-            form.AddAttribute(350, "Disabled", IsButtonSubmitVisible());
+            form.AddAttribute(350, "Disabled", IsButtonSubmitDisabled());
             form.AddAttribute(351, "Style", "margin-right: 0.5rem");
             form.AddAttribute(352, "Variant", Variant.Flat);
             form.AddComponentReferenceCapture(353, reference => submitButton = (RadzenButton)reference);
@@ -1711,7 +1711,7 @@ namespace Billing.Client.Pages.Payments
             NavigationManager.NavigateTo("/payment-edit/" + paymentId.ToString(), forceLoad: true);
         }
 
-        protected string GetCreateViewPayementButtonName()
+        protected string GetCreateViewPaymentButtonName()
         {
             // An order already generated switches the button from creating an order to reprinting
             // it.

@@ -91,8 +91,8 @@ public class ClaimsPrincipalData : ComponentBase
             // exact. Example: exp 30 minutes ahead gives about 1800. After expiry the value is
             // negative. TotalSeconds keeps the fraction, for example "1799.53", formatted with the
             // current culture.
-            var epoch = expTime - now;
-            expirationTime = epoch.TotalSeconds.ToString();
+            var timeLeft = expTime - now;
+            expirationTime = timeLeft.TotalSeconds.ToString();
         }
         else
         {

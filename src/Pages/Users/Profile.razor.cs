@@ -88,8 +88,8 @@ public class Profile : ComponentBase
                     // gives about 600, and the value turns negative once the session has expired.
                     var expTime = DateTimeOffset.FromUnixTimeSeconds(Convert.ToInt64(exp.Value));
                     var now = DateTime.UtcNow;
-                    var epoch = expTime - now;
-                    expirationTime = epoch.TotalSeconds.ToString();
+                    var timeLeft = expTime - now;
+                    expirationTime = timeLeft.TotalSeconds.ToString();
                 }
             }
             else
