@@ -84,15 +84,13 @@ namespace Billing.Client.HttpRepository
             {
                 // The value is converted to local time before its day is taken. A UTC value close
                 // to midnight can therefore land on a neighbouring day.
-                var _dateCreated = ((DateTime) dateCreated).ToLocalTime();
-                request_Uri.Append(Uri.EscapeDataString("dateCreated") + "=").Append(_dateCreated.ToString("yyyy-MM-dd")).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("dateCreated") + "=").Append(dateCreated.Value.ToLocalTime().ToString("yyyy-MM-dd")).Append("&");
             }
 
             if (dateBank != null)
             {
                 // Taken like dateCreated, so the picked day is the day sent.
-                var _dateBank = ((DateTime) dateBank).ToLocalTime();
-                request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(_dateBank.ToString("yyyy-MM-dd")).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(dateBank.Value.ToLocalTime().ToString("yyyy-MM-dd")).Append("&");
             }
 
             if (page != null)
@@ -269,14 +267,12 @@ namespace Billing.Client.HttpRepository
 
             if (dateCreated != null)
             {
-                var _dateCreated = ((DateTime) dateCreated).ToLocalTime();
-                request_Uri.Append(Uri.EscapeDataString("dateCreated") + "=").Append(_dateCreated.ToString("yyyy-MM-dd")).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("dateCreated") + "=").Append(dateCreated.Value.ToLocalTime().ToString("yyyy-MM-dd")).Append("&");
             }
 
             if (dateBank != null)
             {
-                var _dateBank = ((DateTime) dateBank).ToLocalTime();
-                request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(_dateBank.ToString("yyyy-MM-dd")).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("dateBank") + "=").Append(dateBank.Value.ToLocalTime().ToString("yyyy-MM-dd")).Append("&");
             }
 
             // type is always appended, so there is always a trailing "&" to drop.

@@ -7,10 +7,6 @@ namespace Billing.Client.Services
     /// </summary>
     public class DownloadFile
     {
-        public DownloadFile()
-        {
-        }
-
         /// <summary>
         /// The type is the export type sent to the server: "excel" saves .xlsx, "csv" saves .csv.
         /// </summary>

@@ -64,7 +64,6 @@ public class Bank : ComponentBase
     // Local time at minute resolution, day-month-year then hour-minute, so two downloads in the
     // same minute get the same name.
     string fileName = "billing_" + DateTime.Now.ToString("dd-MM-yyyy_HH-mm");
-    var downloadFile = new DownloadFile();
 
     // When the repository returns null, nothing is downloaded and nothing is shown.
     if(sqlQuery != null)

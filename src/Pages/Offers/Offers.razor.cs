@@ -242,7 +242,6 @@ public class Offers : ComponentBase, IDisposable
         try
         {
         System.IO.Stream stream = await OfferRepo.GetOffersExport(type, filter_last_tax_number, filter_last_name, filter_last_username);
-        var downloader = new DownloadFile();
         if (type == "csv") 
         {
            await DownloadFile.ExportToFileAsync(JSRuntime, stream, type, "export");

@@ -523,8 +523,6 @@ namespace Billing.Client.Pages.Payments
                         NotificationService.Notify(new NotificationMessage() { Severity = NotificationSeverity.Error, Summary = "Error", Detail = httpResponseMessage.ReasonPhrase });
                     }
                 }
-                // Reset after use. Nothing reads the variable afterwards.
-                httpResponseMessage = null;
             }
             catch(Exception ex)
             {

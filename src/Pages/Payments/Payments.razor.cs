@@ -236,14 +236,6 @@ namespace Billing.Client.Pages.Payments
                                     username = "";
                                 }
                             }
-                            else if (filter.Property == "PaymentState")
-                            {
-                                var paymentState = filter.FilterValue.ToString();
-                            }
-                            else if (filter.Property == "DateCreated")
-                            {
-                                var dateCreated = filter.FilterValue.ToString();
-                            }
 
 
 
@@ -253,8 +245,7 @@ namespace Billing.Client.Pages.Payments
                             // at 0, which is the same as no organization filter.
                             if (filter.Property == "OrganizationId" && currentOrgId != null)
                             {
-                                var _parsed = Int32.TryParse(currentOrgId, out int result);
-                                if (_parsed)
+                                if (Int32.TryParse(currentOrgId, out int result))
                                 {
                                     orgId = result;
                                 }
@@ -645,7 +636,6 @@ namespace Billing.Client.Pages.Payments
             try
             {
             Stream data = await PaymentRepo.GetPaymentsExport(type, filter_last_org_id, filter_last_tax_number,  filter_last_name, filter_last_username, filter_last_paymentState, filter_last_paymentType, filter_last_paymentCategory,filter_last_dateCreated, filter_last_dateBank, exportColumns);
-            DownloadFile downloadFile = new DownloadFile();
 
 
             if (type == "csv")

@@ -209,7 +209,7 @@ namespace Billing.Client.Pages.Users
         {
             if (await AuthHelper.IsAuthenticated(AuthState))
             {
-                var dialogResult = await DialogService.OpenAsync<EditUser>("Νέος Χρήστης",
+                await DialogService.OpenAsync<EditUser>("Νέος Χρήστης",
                     new Dictionary<string, object> { { "Id", "0" } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
@@ -229,7 +229,7 @@ namespace Billing.Client.Pages.Users
         {
             if (await AuthHelper.IsAuthenticated(AuthState))
             {
-                var dialogResult = await DialogService.OpenAsync<EditUser>("Διόρθωση Χρήστη",
+                await DialogService.OpenAsync<EditUser>("Διόρθωση Χρήστη",
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
@@ -245,7 +245,7 @@ namespace Billing.Client.Pages.Users
             {
                 // The button's stopPropagation keeps the click from also firing RowSelect, which
                 // would open a second dialog through EditRow.
-                var dialogResult = await DialogService.OpenAsync<EditUser>("Διόρθωση Χρήστη",
+                await DialogService.OpenAsync<EditUser>("Διόρθωση Χρήστη",
                     new Dictionary<string, object> { { "Id", user.Id.ToString() } },
                     new DialogOptions() { Width = "700px", Resizable = true, Draggable = true });
 
@@ -316,9 +316,7 @@ namespace Billing.Client.Pages.Users
             // The "all" entry's empty Value sorts before every organization id, so it is always
             // listed first.
             options = options.Append(new { Text = "(Ολα)", Value = "" });
-            var retsult = options.OrderBy(t => t.Value);
-
-            return retsult;
+            return options.OrderBy(t => t.Value);
         }
 
         public async void Export(string type)
@@ -328,20 +326,16 @@ namespace Billing.Client.Pages.Users
             // may have to pass the filter value as well
             var fileStream = await UserRepo.GetUsersExport(type, filter_last_username, filter_last_org_id);
 
-            var downloader = new DownloadFile();
-
-            var ordered_data = fileStream;
-
 
             // call javascript code to download
 
             if (type == "csv")
             {
-                await DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
+                await DownloadFile.ExportToFileAsync(JSRuntime, fileStream, type, "export");
             }
             else
             {
-                await DownloadFile.ExportToFileAsync(JSRuntime, ordered_data, type, "export");
+                await DownloadFile.ExportToFileAsync(JSRuntime, fileStream, type, "export");
             }
             }
             catch (Exception ex)

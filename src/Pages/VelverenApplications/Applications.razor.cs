@@ -348,7 +348,6 @@ namespace Billing.Client.Pages.VelverenApplications
             var stream = await VelverenRepo.GetApplicationsExport(type,
                                                              filter_last_application_status, filter_last_name, filter_last_last_name, filter_last_first_name,
                                                              filter_last_organizationId, filter_last_tax_number, filter_last_book_number);
-            DownloadFile downloadFile = new DownloadFile();
             if (type == "csv")
             {
                 await DownloadFile.ExportToFileAsync(JSRuntime, stream, type, "export");
