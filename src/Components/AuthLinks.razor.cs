@@ -169,14 +169,14 @@ namespace Billing.Client.Components
             // AuthorizeView context, so the two can disagree; when they do, an empty string is
             // returned.
             if (!AuthHelper.IsUserLoggedIn(AuthenticationService)) { return ""; }
-            var loggedInClaims = context.User.FindFirst(System.Security.Claims.ClaimTypes.NameIdentifier.ToString());
-            return loggedInClaims == null ? string.Empty : loggedInClaims.Value.ToString();
+            var loggedInClaims = context.User.FindFirst(System.Security.Claims.ClaimTypes.NameIdentifier);
+            return loggedInClaims == null ? string.Empty : loggedInClaims.Value;
         }
         protected string GetUserName(AuthenticationState context)
         {
             if (!AuthHelper.IsUserLoggedIn(AuthenticationService)) { return ""; }
-            var loggedInClaims = context.User.FindFirst(System.Security.Claims.ClaimTypes.Name.ToString());
-            return loggedInClaims == null ? string.Empty : loggedInClaims.Value.ToString();
+            var loggedInClaims = context.User.FindFirst(System.Security.Claims.ClaimTypes.Name);
+            return loggedInClaims == null ? string.Empty : loggedInClaims.Value;
         }
         /// <summary>
         /// Takes its value from the stored auth user rather than from the claims in the context,

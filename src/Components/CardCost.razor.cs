@@ -208,7 +208,7 @@ namespace Billing.Client.Components
         {
             if (Data.Count > 0)
             {
-                var startval = (decimal)0;
+                var startval = 0m;
 
                 for (int i = 0; i < Data.Count; i++)
                 {

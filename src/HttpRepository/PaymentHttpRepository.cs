@@ -124,7 +124,7 @@ namespace Billing.Client.HttpRepository
             }
 
             // Returns null if the body is the JSON literal null.
-            return System.Text.Json.JsonSerializer.Deserialize<PaymentPagingDto>(content, jsonOptions);
+            return JsonSerializer.Deserialize<PaymentPagingDto>(content, jsonOptions);
         }
 
         public async Task<PaymentDto> GetPayment(int id)
@@ -137,7 +137,7 @@ namespace Billing.Client.HttpRepository
                 throw new ApplicationException(content);
             }
 
-            return System.Text.Json.JsonSerializer.Deserialize<PaymentDto>(content, jsonOptions);
+            return JsonSerializer.Deserialize<PaymentDto>(content, jsonOptions);
         }
 
         public async Task<List<PaymentsLogDto>> GetPaymentLogs(int id)
@@ -150,7 +150,7 @@ namespace Billing.Client.HttpRepository
                 throw new ApplicationException(content);
             }
 
-            return System.Text.Json.JsonSerializer.Deserialize<List<PaymentsLogDto>>(content, jsonOptions);
+            return JsonSerializer.Deserialize<List<PaymentsLogDto>>(content, jsonOptions);
         }
 
         /// <summary>
@@ -161,7 +161,7 @@ namespace Billing.Client.HttpRepository
             var request_Uri = new Uri(httpClient.BaseAddress, $"payments");
             var request_message = new HttpRequestMessage(HttpMethod.Post, request_Uri);
             // Serialized with default options, so property names go out as declared on the DTO.
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
             return await httpClient.SendAsync(request_message);
         }
 
@@ -189,7 +189,7 @@ namespace Billing.Client.HttpRepository
             // The route id comes from payment.Id, and the same object is sent as the body.
             var request_Uri = new Uri(httpClient.BaseAddress, $"payments/{payment.Id}");
             var request_message = new HttpRequestMessage(HttpMethod.Put, request_Uri);
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
 
             return await httpClient.SendAsync(request_message);
         }
@@ -202,7 +202,7 @@ namespace Billing.Client.HttpRepository
         {
             var request_Uri = new Uri(httpClient.BaseAddress, $"payments/html");
             var request_message = new HttpRequestMessage(HttpMethod.Post, request_Uri);
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(payment), Encoding.UTF8, "application/json");
 
             var response = await httpClient.SendAsync(request_message);
             var content = await response.Content.ReadAsStringAsync();
@@ -261,7 +261,7 @@ namespace Billing.Client.HttpRepository
 
             if (!string.IsNullOrEmpty(exportColumns))
             {
-                request_Uri.Append(Uri.EscapeDataString("exportColumns") + "=").Append( exportColumns.ToString()).Append("&");
+                request_Uri.Append(Uri.EscapeDataString("exportColumns") + "=").Append( exportColumns).Append("&");
             }
 
 

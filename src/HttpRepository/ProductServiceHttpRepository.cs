@@ -58,7 +58,7 @@ namespace Billing.Client.HttpRepository
 
             // Built as a List but exposed as IEnumerable. Returns null if the body is the JSON
             // literal null.
-            return System.Text.Json.JsonSerializer.Deserialize<List<ProductServiceDto>>(content, jsonOptions);
+            return JsonSerializer.Deserialize<List<ProductServiceDto>>(content, jsonOptions);
         }
 
         public async Task<ProductServiceDto> GetProductService(int id)
@@ -71,14 +71,14 @@ namespace Billing.Client.HttpRepository
                 throw new ApplicationException(content);
             }
 
-            return System.Text.Json.JsonSerializer.Deserialize<ProductServiceDto>(content, jsonOptions);
+            return JsonSerializer.Deserialize<ProductServiceDto>(content, jsonOptions);
         }
 
         public async Task<HttpResponseMessage> CreateProductService(ProductServiceDto service)
         {
             var uri = new Uri(httpClient.BaseAddress, $"productservices");
             var req_message = new HttpRequestMessage(HttpMethod.Post, uri);
-            req_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(service), Encoding.UTF8, "application/json");
+            req_message.Content = new StringContent(JsonSerializer.Serialize(service), Encoding.UTF8, "application/json");
             return await httpClient.SendAsync(req_message);
 
         }
@@ -107,7 +107,7 @@ namespace Billing.Client.HttpRepository
             var uri = new Uri(httpClient.BaseAddress, $"productservices/{service.Id}");
             var req_message = new HttpRequestMessage(HttpMethod.Put, uri);
 
-            req_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(service), Encoding.UTF8, "application/json");
+            req_message.Content = new StringContent(JsonSerializer.Serialize(service), Encoding.UTF8, "application/json");
 
             return await httpClient.SendAsync(req_message);
         }

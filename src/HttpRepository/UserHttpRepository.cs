@@ -78,7 +78,7 @@ namespace Billing.Client.HttpRepository
         {
             var request_Uri = new Uri(httpClient.BaseAddress,$"users");
             var request_message = new HttpRequestMessage(HttpMethod.Post, request_Uri);
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
             return await httpClient.SendAsync(request_message);
         }
 
@@ -87,7 +87,7 @@ namespace Billing.Client.HttpRepository
             // The route id comes from user.Id, and the whole DTO is the body.
             var request_Uri = new Uri(httpClient.BaseAddress,$"users/{user.Id}");
             var request_message = new HttpRequestMessage(HttpMethod.Put, request_Uri);
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
             return await httpClient.SendAsync(request_message);
         }
 
@@ -97,7 +97,7 @@ namespace Billing.Client.HttpRepository
             // body.
             var request_Uri = new Uri(httpClient.BaseAddress,$"users/{user.Id}/password");
             var request_message = new HttpRequestMessage(HttpMethod.Put, request_Uri);
-            request_message.Content = new StringContent(System.Text.Json.JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
+            request_message.Content = new StringContent(JsonSerializer.Serialize(user), Encoding.UTF8, "application/json");
             return await httpClient.SendAsync(request_message);
         }
 

@@ -48,9 +48,9 @@ namespace Billing.Client.Pages.Misthotiria
 
         [Inject]
         public HttpInterceptorService Interceptor { get; set; }
-        protected Billing.Shared.DataTranferObjects.MisthotiriaDto misthotirio = new Billing.Shared.DataTranferObjects.MisthotiriaDto();
-        RadzenDataGrid<Billing.Shared.DataTranferObjects.MisthotiriaDto.MisthotiriaFieldDetails> grid;
-        protected IList<Billing.Shared.DataTranferObjects.MisthotiriaDto.MisthotiriaFieldDetails> selectedFields;
+        protected MisthotiriaDto misthotirio = new MisthotiriaDto();
+        RadzenDataGrid<MisthotiriaFieldDetails> grid;
+        protected IList<MisthotiriaFieldDetails> selectedFields;
         protected int unique;
         protected bool isEmpty;
 

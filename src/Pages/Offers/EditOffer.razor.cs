@@ -24,14 +24,14 @@ namespace Billing.Client.Pages.Offers
     [Route("/offer-edit/{Id}/AppId/{AppId}")]
     public class EditOffer : ComponentBase
     {
-        protected Billing.Shared.DataTranferObjects.OfferDto offer = new Billing.Shared.DataTranferObjects.OfferDto();
+        protected OfferDto offer = new OfferDto();
         protected bool isValidSelection = true;
 
         protected bool errorVisible;
         protected bool hasNormalProduct;
         protected bool hasEcoScheme;
 
-        protected Billing.Shared.DataTranferObjects.ApplicationSummaryDto application;
+        protected ApplicationSummaryDto application;
 
         protected List<PriceListModel> pricelists;
         protected int activePricelist = 0;
@@ -49,16 +49,16 @@ namespace Billing.Client.Pages.Offers
         protected NavigationManager NavigationManager { get; set; }
 
         [Inject]
-        protected Radzen.DialogService DialogService { get; set; }
+        protected DialogService DialogService { get; set; }
 
         [Inject]
-        protected Radzen.TooltipService TooltipService { get; set; }
+        protected TooltipService TooltipService { get; set; }
 
         [Inject]
-        protected Radzen.ContextMenuService ContextMenuService { get; set; }
+        protected ContextMenuService ContextMenuService { get; set; }
 
         [Inject]
-        protected Radzen.NotificationService NotificationService { get; set; }
+        protected NotificationService NotificationService { get; set; }
 
 
         [Inject]
@@ -113,7 +113,7 @@ namespace Billing.Client.Pages.Offers
                 }
                 else if (parsedAppId > 0)
                 {
-                    offer = new Billing.Shared.DataTranferObjects.OfferDto();
+                    offer = new OfferDto();
 
                    // The application is fetched by its id as text. The meaning of the true flag is
                    // not shown here.
@@ -122,7 +122,7 @@ namespace Billing.Client.Pages.Offers
                 }
                 else
                 {
-                    await DialogService.Alert("Ανύπαρκτη Προσφορά / Αίτηση", "Λάθος" , new Radzen.AlertOptions() { OkButtonText = "OK" });
+                    await DialogService.Alert("Ανύπαρκτη Προσφορά / Αίτηση", "Λάθος" , new AlertOptions() { OkButtonText = "OK" });
                     NavigationManager.NavigateTo($"/offers");
 
                     return;
@@ -308,7 +308,7 @@ namespace Billing.Client.Pages.Offers
 
                     // The quantity factor is a fixed 0, so the price always equals the configured
                     // minimum, unless the max is lower than that minimum.
-                    var totalCalc = ( (decimal)0) * service.Price;
+                    var totalCalc = 0m * service.Price;
 
                     if (totalCalc < eco74min)
                         totalCalc = eco74min;
@@ -449,7 +449,7 @@ namespace Billing.Client.Pages.Offers
                     }
                     else
                     {
-                        await DialogService.Alert("Πρέπει να υπολογιστεί πρώτα η προσφορά", "Λάθος", new Radzen.AlertOptions() { OkButtonText = "OK" });
+                        await DialogService.Alert("Πρέπει να υπολογιστεί πρώτα η προσφορά", "Λάθος", new AlertOptions() { OkButtonText = "OK" });
 
                     }
                 }
@@ -1279,7 +1279,7 @@ namespace Billing.Client.Pages.Offers
             }
             else
             {
-                await DialogService.Alert("Πρέπει να υπολογιστεί πρώτα η προσφορά", "Λάθος", new Radzen.AlertOptions() { OkButtonText = "OK" });
+                await DialogService.Alert("Πρέπει να υπολογιστεί πρώτα η προσφορά", "Λάθος", new AlertOptions() { OkButtonText = "OK" });
             }
         }
 

@@ -182,24 +182,24 @@ namespace Billing.Client.Pages.Payments
                 // selectable by hand.
                 paymentStateCombo = new List<PaymentStateInfo>()
                 {
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_MINOR_ERROR], PaymentState.STATE_MINOR_ERROR, paymentStateDisabled),
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_CREATED], PaymentState.STATE_CREATED, paymentStateDisabled),
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_DELETED], PaymentState.STATE_DELETED, paymentDetailsEditable),
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_EXECUTED], PaymentState.STATE_EXECUTED, true),
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_COMPLETE], PaymentState.STATE_COMPLETE, true),
-                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[(int) PaymentState.STATE_ERRORS], PaymentState.STATE_ERRORS, true)
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_MINOR_ERROR], PaymentState.STATE_MINOR_ERROR, paymentStateDisabled),
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_CREATED], PaymentState.STATE_CREATED, paymentStateDisabled),
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_DELETED], PaymentState.STATE_DELETED, paymentDetailsEditable),
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_EXECUTED], PaymentState.STATE_EXECUTED, true),
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_COMPLETE], PaymentState.STATE_COMPLETE, true),
+                  new PaymentStateInfo(PaymentHelper.PaymentStateNames[PaymentState.STATE_ERRORS], PaymentState.STATE_ERRORS, true)
                 };
 
                 // Digital banking and bank transfer are listed but disabled, which matches
                 // IsAllowedPaymentType rejecting them.
                 paymentTypeCombo = new List<PaymentTypeInfo>()
                 {
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_ECONOMIC_ORDER], PaymentType.PAYMENT_TYPE_ECONOMIC_ORDER, false),
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_FORTHWITH], PaymentType.PAYMENT_TYPE_FORTHWITH, false),
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_PAYMENT_ORDER], PaymentType.PAYMENT_TYPE_PAYMENT_ORDER, false),
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_PAYMENT_CUSTOM], PaymentType.PAYMENT_TYPE_PAYMENT_CUSTOM, false),
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_DIGITAL_BANKING], PaymentType.PAYMENT_TYPE_DIGITAL_BANKING, true),
-                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[(int) PaymentType.PAYMENT_TYPE_BANK_TRANSFER], PaymentType.PAYMENT_TYPE_BANK_TRANSFER, true),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_ECONOMIC_ORDER], PaymentType.PAYMENT_TYPE_ECONOMIC_ORDER, false),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_FORTHWITH], PaymentType.PAYMENT_TYPE_FORTHWITH, false),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_PAYMENT_ORDER], PaymentType.PAYMENT_TYPE_PAYMENT_ORDER, false),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_PAYMENT_CUSTOM], PaymentType.PAYMENT_TYPE_PAYMENT_CUSTOM, false),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_DIGITAL_BANKING], PaymentType.PAYMENT_TYPE_DIGITAL_BANKING, true),
+                   new PaymentTypeInfo(PaymentHelper.PaymentTypeNames[PaymentType.PAYMENT_TYPE_BANK_TRANSFER], PaymentType.PAYMENT_TYPE_BANK_TRANSFER, true),
                 };
 
                 // While the category is UNKNOWN, every category entry is enabled. Once any
@@ -214,11 +214,11 @@ namespace Billing.Client.Pages.Payments
 
                 paymentCategoryCombo = new List<PaymentCategoryInfo>()
                 {
-                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[(int) PaymentCategory.PAYMENT_CATEGORY_UNKNOWN], PaymentCategory.PAYMENT_CATEGORY_UNKNOWN, paymentCategoryEditable),
-                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[(int) PaymentCategory.PAYMENT_CATEGORY_ECO61], PaymentCategory.PAYMENT_CATEGORY_ECO61, paymentCategoryEditable),
-                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[(int) PaymentCategory.PAYMENT_CATEGORY_ECO74], PaymentCategory.PAYMENT_CATEGORY_ECO74, paymentCategoryEditable),
-                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[(int) PaymentCategory.PAYMENT_CATEGORY_MULTIYEARSCHEMES], PaymentCategory.PAYMENT_CATEGORY_MULTIYEARSCHEMES, paymentCategoryEditable),
-                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[(int) PaymentCategory.PAYMENT_CATEGORY_OTHER], PaymentCategory.PAYMENT_CATEGORY_OTHER, paymentCategoryEditable)
+                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[PaymentCategory.PAYMENT_CATEGORY_UNKNOWN], PaymentCategory.PAYMENT_CATEGORY_UNKNOWN, paymentCategoryEditable),
+                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[PaymentCategory.PAYMENT_CATEGORY_ECO61], PaymentCategory.PAYMENT_CATEGORY_ECO61, paymentCategoryEditable),
+                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[PaymentCategory.PAYMENT_CATEGORY_ECO74], PaymentCategory.PAYMENT_CATEGORY_ECO74, paymentCategoryEditable),
+                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[PaymentCategory.PAYMENT_CATEGORY_MULTIYEARSCHEMES], PaymentCategory.PAYMENT_CATEGORY_MULTIYEARSCHEMES, paymentCategoryEditable),
+                   new PaymentCategoryInfo(PaymentHelper.PaymentCategoryNames[PaymentCategory.PAYMENT_CATEGORY_OTHER], PaymentCategory.PAYMENT_CATEGORY_OTHER, paymentCategoryEditable)
 
                 };
 
@@ -315,7 +315,7 @@ namespace Billing.Client.Pages.Payments
             }
             else
             {
-                return PaymentHelper.PaymentStateNames[(int)paymentState];
+                return PaymentHelper.PaymentStateNames[paymentState];
             }
         }
 
@@ -329,7 +329,7 @@ namespace Billing.Client.Pages.Payments
             }
             else
             {
-                return PaymentHelper.PaymentActionNames[(int)paymentAction];
+                return PaymentHelper.PaymentActionNames[paymentAction];
             }
         }
 
@@ -470,7 +470,7 @@ namespace Billing.Client.Pages.Payments
                     // Only the first page of up to 50 payments for this tax number is fetched. The
                     // count therefore counts payments on that page, not all payments with this tax
                     // number. A null result counts as zero.
-                    var paymentsCount = await PaymentRepo.GetPayments((int)payment.OrganizationId, payment.Tax_number, "", "", null, null, null, null, null, 1, 50);
+                    var paymentsCount = await PaymentRepo.GetPayments(payment.OrganizationId, payment.Tax_number, "", "", null, null, null, null, null, 1, 50);
                     int totalCount = paymentsCount?.Count ?? 0;
                     // An UNKNOWN category blocks both create and update. Nothing is sent to the
                     // server in that case.
@@ -1485,7 +1485,7 @@ namespace Billing.Client.Pages.Payments
                 fieldset.AddAttribute(209, "Change", EventCallback.Factory.Create<object>(this, args => PaymentTypeChange(args)));
                 fieldset.AddAttribute(210, "Disabled", IsPaymentReadonly());
                 fieldset.AddAttribute(211, "Name", "PaymentType");
-                fieldset.AddAttribute(212, "Value", (object)payment.PaymentType);
+                fieldset.AddAttribute(212, "Value", payment.PaymentType);
                 fieldset.AddAttribute(213, "ValueChanged", EventCallback.Factory.Create<short>(this, value => payment.PaymentType = value));
                 fieldset.AddAttribute(214, "ValueExpression", (Expression<Func<short>>)(() => payment.PaymentType));
                 fieldset.CloseComponent();
@@ -1524,7 +1524,7 @@ namespace Billing.Client.Pages.Payments
                 fieldset.AddAttribute(240, "Data", paymentStateCombo);
                 fieldset.AddAttribute(241, "Change", EventCallback.Factory.Create<object>(this, args => PaymentStateChange(args)));
                 fieldset.AddAttribute(242, "Name", "PaymentState");
-                fieldset.AddAttribute(243, "Value", (object)payment.PaymentState);
+                fieldset.AddAttribute(243, "Value", payment.PaymentState);
                 fieldset.AddAttribute(244, "ValueChanged", EventCallback.Factory.Create<short>(this, value => payment.PaymentState = value));
                 fieldset.AddAttribute(245, "ValueExpression", (Expression<Func<short>>)(() => payment.PaymentState));
                 fieldset.CloseComponent();
@@ -1551,7 +1551,7 @@ namespace Billing.Client.Pages.Payments
                 fieldset.AddAttribute(261, "Data", paymentCategoryCombo);
                 fieldset.AddAttribute(262, "Change", EventCallback.Factory.Create<object>(this, args => PaymentCategoryChange(args)));
                 fieldset.AddAttribute(263, "Name", "PaymentCategory");
-                fieldset.AddAttribute(264, "Value", (object)payment.PaymentCategory);
+                fieldset.AddAttribute(264, "Value", payment.PaymentCategory);
                 fieldset.AddAttribute(265, "ValueChanged", EventCallback.Factory.Create<short>(this, value => payment.PaymentCategory = value));
                 fieldset.AddAttribute(266, "ValueExpression", (Expression<Func<short>>)(() => payment.PaymentCategory));
                 fieldset.CloseComponent();

@@ -555,7 +555,7 @@ namespace Billing.Client.Pages.Payments
         /// </summary>
         private void OnSelectedPaymentStateChange(object value)
         {
-            if (((int?)currentPaymentState) == -1)
+            if (currentPaymentState == -1)
                 currentPaymentState = null;
             
         }
@@ -565,13 +565,13 @@ namespace Billing.Client.Pages.Payments
         /// </summary>
         private void OnSelectedPaymentTypeChange(object value)
         {
-            if (((int?)currentPaymentType) == -1)
+            if (currentPaymentType == -1)
                 currentPaymentType = null;
         }
 
         private void OnSelectedPaymentCategoryChange(object value)
         {
-            if (((int?)currentPaymentCategory) == -1)
+            if (currentPaymentCategory == -1)
                 currentPaymentCategory = null;
         }
 
@@ -588,7 +588,7 @@ namespace Billing.Client.Pages.Payments
                            .Select(t => new KeyValuePair<string, short>(key: (t.Value == PaymentState.VelverenReady) ? ("") : (PaymentHelper.PaymentStateNames[(int)t]), value: (short)(t.Value == PaymentState.VelverenReady ? 0 : t)))
                            .ToList();
 
-            list.Insert(0, new KeyValuePair<string, short>("", (short)-1));
+            list.Insert(0, new KeyValuePair<string, short>("", -1));
 
             return list;
         }
@@ -605,7 +605,7 @@ namespace Billing.Client.Pages.Payments
                            .Select(t => new KeyValuePair<string, short>(key: (t.Value == PaymentType.None) ? ("") : (PaymentHelper.PaymentTypeNames[(int)t]), value: (short)(t.Value == PaymentType.None ? 0 : t)))
                            .ToList();
 
-            list.Insert(0, new KeyValuePair<string, short>("", (short)-1));
+            list.Insert(0, new KeyValuePair<string, short>("", -1));
 
             return list;
         }
@@ -622,7 +622,7 @@ namespace Billing.Client.Pages.Payments
                            .Select(t => new KeyValuePair<string, short>(key: (t.Value == PaymentCategory.None) ? ("") : (PaymentHelper.PaymentCategoryNames[(int)t]), value: (short)(t.Value == PaymentCategory.None ? 0 : t)))
                            .ToList();
 
-            list.Insert(0, new KeyValuePair<string, short>("", (short)-1));
+            list.Insert(0, new KeyValuePair<string, short>("", -1));
 
             return list;
         }
@@ -931,7 +931,7 @@ namespace Billing.Client.Pages.Payments
                 gridColumns.AddAttribute(134, "Title", "Κατάσταση Πληρωμής");
                 gridColumns.AddAttribute(135, "Width", "120");
                 gridColumns.AddAttribute(136, "Filterable", true);
-                gridColumns.AddAttribute(137, "FilterValue", (object)currentPaymentState);
+                gridColumns.AddAttribute(137, "FilterValue", currentPaymentState);
                 gridColumns.AddAttribute(138, "Template", (RenderFragment<PaymentDto>)(payment => cell => cell.AddContent(139, GetPaymentState(payment.PaymentState))));
                 gridColumns.AddAttribute(140, "FilterTemplate", (RenderFragment<RadzenDataGridColumn<PaymentDto>>)(column => filter =>
                 {
@@ -941,7 +941,7 @@ namespace Billing.Client.Pages.Payments
                     filter.AddAttribute(144, "Style", "width:100%;");
                     filter.AddAttribute(145, "Change", EventCallback.Factory.Create<object>(this, OnSelectedPaymentStateChange));
                     filter.AddAttribute(146, "Data", GetPaymentStateComboText());
-                    filter.AddAttribute(147, "Value", (object)currentPaymentState);
+                    filter.AddAttribute(147, "Value", currentPaymentState);
                     filter.AddAttribute(148, "ValueChanged", EventCallback.Factory.Create<short?>(this, value => currentPaymentState = value));
                     filter.AddAttribute(149, "ValueExpression", (Expression<Func<short?>>)(() => currentPaymentState));
                     filter.CloseComponent();
@@ -953,7 +953,7 @@ namespace Billing.Client.Pages.Payments
                 gridColumns.AddAttribute(152, "Title", "Τύπος Πληρωμής");
                 gridColumns.AddAttribute(153, "Width", "120");
                 gridColumns.AddAttribute(154, "Filterable", true);
-                gridColumns.AddAttribute(155, "FilterValue", (object)currentPaymentType);
+                gridColumns.AddAttribute(155, "FilterValue", currentPaymentType);
                 gridColumns.AddAttribute(156, "Template", (RenderFragment<PaymentDto>)(payment => cell => cell.AddContent(157, GetPaymentName(payment.PaymentType))));
                 gridColumns.AddAttribute(158, "FilterTemplate", (RenderFragment<RadzenDataGridColumn<PaymentDto>>)(column => filter =>
                 {
@@ -963,7 +963,7 @@ namespace Billing.Client.Pages.Payments
                     filter.AddAttribute(162, "Style", "width:100%;");
                     filter.AddAttribute(163, "Change", EventCallback.Factory.Create<object>(this, OnSelectedPaymentTypeChange));
                     filter.AddAttribute(164, "Data", GetPaymentTypeComboText());
-                    filter.AddAttribute(165, "Value", (object)currentPaymentType);
+                    filter.AddAttribute(165, "Value", currentPaymentType);
                     filter.AddAttribute(166, "ValueChanged", EventCallback.Factory.Create<short?>(this, value => currentPaymentType = value));
                     filter.AddAttribute(167, "ValueExpression", (Expression<Func<short?>>)(() => currentPaymentType));
                     filter.CloseComponent();
@@ -975,7 +975,7 @@ namespace Billing.Client.Pages.Payments
                 gridColumns.AddAttribute(170, "Title", "Κατηγορία Πληρωμής");
                 gridColumns.AddAttribute(171, "Width", "120");
                 gridColumns.AddAttribute(172, "Filterable", true);
-                gridColumns.AddAttribute(173, "FilterValue", (object)currentPaymentCategory);
+                gridColumns.AddAttribute(173, "FilterValue", currentPaymentCategory);
                 gridColumns.AddAttribute(174, "Template", (RenderFragment<PaymentDto>)(payment => cell => cell.AddContent(175, GetPaymentCategory(payment.PaymentCategory))));
                 gridColumns.AddAttribute(176, "FilterTemplate", (RenderFragment<RadzenDataGridColumn<PaymentDto>>)(column => filter =>
                 {
@@ -985,7 +985,7 @@ namespace Billing.Client.Pages.Payments
                     filter.AddAttribute(180, "Style", "width:100%;");
                     filter.AddAttribute(181, "Change", EventCallback.Factory.Create<object>(this, OnSelectedPaymentCategoryChange));
                     filter.AddAttribute(182, "Data", GetPaymentCategoryComboText());
-                    filter.AddAttribute(183, "Value", (object)currentPaymentCategory);
+                    filter.AddAttribute(183, "Value", currentPaymentCategory);
                     filter.AddAttribute(184, "ValueChanged", EventCallback.Factory.Create<short?>(this, value => currentPaymentCategory = value));
                     filter.AddAttribute(185, "ValueExpression", (Expression<Func<short?>>)(() => currentPaymentCategory));
                     filter.CloseComponent();
@@ -997,7 +997,7 @@ namespace Billing.Client.Pages.Payments
                 gridColumns.AddAttribute(188, "Title", "Ημερομηνία Δημιουργίας");
                 gridColumns.AddAttribute(189, "Width", "100");
                 gridColumns.AddAttribute(190, "Filterable", true);
-                gridColumns.AddAttribute(191, "FilterValue", (object)currentDateCreated);
+                gridColumns.AddAttribute(191, "FilterValue", currentDateCreated);
                 gridColumns.AddAttribute(192, "FilterTemplate", (RenderFragment<RadzenDataGridColumn<PaymentDto>>)(column => filter =>
                 {
                     filter.OpenComponent<RadzenDatePicker<DateTime?>>(193);
@@ -1005,7 +1005,7 @@ namespace Billing.Client.Pages.Payments
                     filter.AddAttribute(195, "Change", EventCallback.Factory.Create<DateTime?>(this, args => OnDateCreatedFilterChanged(args)));
                     filter.AddAttribute(196, "Style", "width:100%;");
                     filter.AddAttribute(197, "DateFormat", "dd/MM/yyyy");
-                    filter.AddAttribute(198, "Value", (object)currentDateCreated);
+                    filter.AddAttribute(198, "Value", currentDateCreated);
                     filter.AddAttribute(199, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => currentDateCreated = value));
                     filter.AddAttribute(200, "ValueExpression", (Expression<Func<DateTime?>>)(() => currentDateCreated));
                     filter.CloseComponent();
@@ -1019,7 +1019,7 @@ namespace Billing.Client.Pages.Payments
                 gridColumns.AddAttribute(205, "Title", "Ημερομηνία Εκτέλεσης");
                 gridColumns.AddAttribute(206, "Width", "100");
                 gridColumns.AddAttribute(207, "Filterable", true);
-                gridColumns.AddAttribute(208, "FilterValue", (object)currentDateBank);
+                gridColumns.AddAttribute(208, "FilterValue", currentDateBank);
                 gridColumns.AddAttribute(209, "FilterTemplate", (RenderFragment<RadzenDataGridColumn<PaymentDto>>)(column => filter =>
                 {
                     filter.OpenComponent<RadzenDatePicker<DateTime?>>(210);
@@ -1027,7 +1027,7 @@ namespace Billing.Client.Pages.Payments
                     filter.AddAttribute(212, "Change", EventCallback.Factory.Create<DateTime?>(this, args => OnDateBankFilterChanged(args)));
                     filter.AddAttribute(213, "Style", "width:100%;");
                     filter.AddAttribute(214, "DateFormat", "dd/MM/yyyy");
-                    filter.AddAttribute(215, "Value", (object)currentDateBank);
+                    filter.AddAttribute(215, "Value", currentDateBank);
                     filter.AddAttribute(216, "ValueChanged", EventCallback.Factory.Create<DateTime?>(this, value => currentDateBank = value));
                     filter.AddAttribute(217, "ValueExpression", (Expression<Func<DateTime?>>)(() => currentDateBank));
                     filter.CloseComponent();

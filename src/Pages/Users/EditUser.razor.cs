@@ -281,7 +281,7 @@ namespace Billing.Client.Pages.Users
             builder.AddAttribute(28, "ButtonStyle", ButtonStyle.Light);
             builder.AddAttribute(29, "Text", "Άκυρο");
             builder.AddAttribute(30, "Variant", Variant.Flat);
-            builder.AddAttribute(31, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, new Func<MouseEventArgs, Task>(CancelButtonClick)));
+            builder.AddAttribute(31, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CancelButtonClick));
             builder.CloseComponent();
 
             builder.CloseElement();
@@ -361,7 +361,7 @@ namespace Billing.Client.Pages.Users
             builder.AddAttribute(9, "Value", rolesValues);
             // The dropdown hands back a list that replaces rolesValues, and FormSubmit reads the
             // roles from that list.
-            builder.AddAttribute(10, "ValueChanged", EventCallback.Factory.Create<IList<int>>(this, new Action<IList<int>>(value => rolesValues = value)));
+            builder.AddAttribute(10, "ValueChanged", EventCallback.Factory.Create<IList<int>>(this, value => rolesValues = value));
             builder.AddAttribute(11, "ValueExpression", (Expression<Func<IList<int>>>)(() => rolesValues));
             builder.CloseComponent();
         }
