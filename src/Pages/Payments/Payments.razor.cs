@@ -376,7 +376,7 @@ namespace Billing.Client.Pages.Payments
         /// </summary>
         public string GetPaymentCategory(short paymentCategory)
         {
-            if (paymentCategory < 0 || paymentCategory > 4)
+            if (paymentCategory < (short)PaymentCategory.None || paymentCategory > (short)PaymentCategory.Other)
                 return "";
 
             return PaymentHelper.PaymentCategoryNames[paymentCategory];
@@ -404,7 +404,7 @@ namespace Billing.Client.Pages.Payments
         /// </summary>
         public string GetPaymentState(short paymentState)
         {
-            if (paymentState < 0 || paymentState > 5)
+            if (paymentState < (short)PaymentState.VelverenReady || paymentState > (short)PaymentState.Deleted)
                 return "";
 
             return PaymentHelper.PaymentStateNames[paymentState];
