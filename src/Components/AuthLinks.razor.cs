@@ -155,7 +155,7 @@ namespace Billing.Client.Components
             }
             catch (Exception)
             {
-                return ("0.0");
+                return "0.0";
             }
         }
 

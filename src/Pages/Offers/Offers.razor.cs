@@ -295,7 +295,7 @@ public class Offers : ComponentBase, IDisposable
                     { OkButtonText = "OK" });
                 NavigationManager.NavigateTo("/login", false);
                 return;
-            };//Check AuthState
+            }
 
             var userId = AuthenticationService.AuthUser.Id;
             // Closing the dialog gives null, which counts as a "no".

@@ -190,7 +190,7 @@ namespace Billing.Client.Pages.Pricelist
                     {
                         Severity = NotificationSeverity.Error,
                         Summary = "Error",
-                        Detail = @result.ReasonPhrase,
+                        Detail = result.ReasonPhrase,
                     });
                 }
 
