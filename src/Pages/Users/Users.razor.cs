@@ -192,8 +192,9 @@ namespace Billing.Client.Pages.Users
                     // refresh data in case of filter
                     await RefreshData(currentFilter, currentOrgIdFilter);
 
-                    // re-render the grid
-                    await grid0.Reload();
+                    // re-render the grid; a failed load has cleared the key and is not fetched again here
+                    if (lastFilter == newFilter)
+                        await grid0.Reload();
                 }
 
             }
