@@ -25,6 +25,10 @@ namespace Billing.Tests
         private static List<string> Rows<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent =>
             page.FindAll("tr.rz-data-row[aria-rowindex]").Select(r => r.QuerySelector("td").TextContent.Trim()).ToList();
 
+        /// <summary>Waits until the rows name their organisations: the page has reloaded its grid once they came.</summary>
+        private static void OrganisationsShown<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent =>
+            page.WaitForAssertion(() => Assert.Contains(page.FindAll("tr.rz-data-row[aria-rowindex]"), r => r.TextContent.Contains("ΚΥΔ Θεσσαλονίκης")), Wait);
+
         private static bool Notified(ClientContext ctx, string text) => ctx.Get<NotificationService>().Messages.Any(m => m.Detail.Contains(text));
 
         /// <summary>Reads until done (the pages save in the background), ten seconds at most.</summary>
@@ -59,7 +63,7 @@ namespace Billing.Tests
             var page = ctx.RenderPage<Users>();
             page.WaitForAssertion(() => Assert.Contains("gone.user", Rows(page)), Wait);
             // The page reloads its grid once the organisations are in; filter after that.
-            page.WaitForAssertion(() => Assert.Contains("Θεσσαλονίκης", page.Markup), Wait);
+            OrganisationsShown(page);
 
             await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }));
             page.WaitForAssertion(() => Assert.Equal("employee", Assert.Single(Rows(page))), Wait);
@@ -100,10 +104,27 @@ namespace Billing.Tests
             await ctx.SignIn("admin", "admin123");
             var page = ctx.RenderPage<Users>();
             page.WaitForAssertion(() => Assert.Contains("kyd", Rows(page)), Wait);
+            OrganisationsShown(page);
 
             await Act(() => page.FindAll(".rz-dropdown-panel tr.rz-data-row").First(r => r.TextContent.Contains("Θεσσαλονίκης")).ClickAsync(new()));
 
             page.WaitForAssertion(() => Assert.Equal("employee", Assert.Single(Rows(page))), Wait);
+        }
+
+        [Fact]
+        public async Task A_failed_users_load_is_reported_once()
+        {
+            var gone = new ServerFixture();
+            using var ctx = new ClientContext(gone);
+            await ctx.SignIn("admin", "admin123");
+            var page = ctx.RenderPage<Users>();
+            OrganisationsShown(page);
+            gone.Dispose();
+
+            await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }));
+            await Eventually(() => Task.FromResult(Notified(ctx, "Αδυναμία εμφάνισης Χρηστών")), done => done);
+            await Task.Delay(1000);
+            Assert.Single(ctx.Get<NotificationService>().Messages, m => m.Detail == "Αδυναμία εμφάνισης Χρηστών");
         }
 
         [Theory]

@@ -31,6 +31,7 @@ namespace Billing.Tests
             View(page);
             dialogs.WaitForAssertion(() => Assert.Contains("Ιδιωτικό Συμφωνητικό", dialogs.Markup));
             Button(dialogs, "Εκτύπωση").Click();
+            await ClientContext.Until(() => ctx.JSInterop.Invocations["appendPrinting.print"].Count > 0);
             var printed = (string)ctx.JSInterop.Invocations["appendPrinting.print"].Single().Arguments[0];
             AssertOnly(printed, Ataks[0], Ataks[1]);
             Assert.Contains("Σταθοπούλου Δήμητρα", printed);
@@ -106,13 +107,25 @@ namespace Billing.Tests
             return (page, dialogs);
         }
 
-        /// <summary>Clicks in turn: r{i} a cell of row i, h the header box.</summary>
+        /// <summary>Clicks in turn: r{i} a cell of row i, h the header box; each click is drawn before the next.</summary>
         private static void Select(IRenderedComponent<CascadingAuthenticationState> page, string clicks)
         {
+            var rows = page.FindAll("tbody tr").Count;
+            var selected = page.FindAll("tbody tr").Select((tr, i) => tr.QuerySelector(".rz-chkbox[aria-checked=true]") == null ? -1 : i).Where(i => i >= 0).ToHashSet();
             foreach (var click in clicks.Split(' '))
             {
-                if (click == "h") page.Find("thead .rz-chkbox-box").Click();
-                else page.FindAll("tbody tr")[int.Parse(click[1..])].QuerySelectorAll("td")[2].Click();
+                if (click == "h")
+                {
+                    page.Find("thead .rz-chkbox-box").Click();
+                    selected = selected.Count == rows ? [] : Enumerable.Range(0, rows).ToHashSet();
+                }
+                else
+                {
+                    var row = int.Parse(click[1..]);
+                    page.FindAll("tbody tr")[row].QuerySelectorAll("td")[2].Click();
+                    if (!selected.Remove(row)) selected.Add(row);
+                }
+                page.WaitForAssertion(() => Assert.Equal(selected.Count, page.FindAll("tbody .rz-chkbox[aria-checked=true]").Count));
             }
         }
 

@@ -198,11 +198,11 @@ namespace Billing.Tests
             var page = Open(ctx, offer.Id.ToString(), 2);
 
             AddLine(page, 3);
-            Assert.Equal(["DIASRF", "VELVEREN23"], Disabled(page, 2));
+            page.WaitForAssertion(() => Assert.Equal(["DIASRF", "VELVEREN23"], Disabled(page, 2)), Wait);
             Pick(page, 2, "ECO61");
-            Assert.Equal(["DIASRF", "ECO61", "VELVEREN23"], Disabled(page, 2));
+            page.WaitForAssertion(() => Assert.Equal(["DIASRF", "ECO61", "VELVEREN23"], Disabled(page, 2)), Wait);
             page.FindAll("button").Where(b => b.TextContent.Contains("delete")).ElementAt(1).Click();
-            Assert.Equal(["ECO61", "VELVEREN23"], Disabled(page, 1));
+            page.WaitForAssertion(() => Assert.Equal(["ECO61", "VELVEREN23"], Disabled(page, 1)), Wait);
         }
 
         /// <summary>Application 1: 52.96 ha. Bands (0, 50] 100 and (50, ∞) 2, basic cost 10.</summary>

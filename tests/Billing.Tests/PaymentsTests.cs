@@ -248,7 +248,7 @@ namespace Billing.Tests
             page.WaitForAssertion(() => page.Find($"input[name={name}]").Change(value), Wait);
 
         private static void Choose(IRenderedComponent<CascadingAuthenticationState> page, string item) =>
-            page.Find($"li[aria-label='{item}']").Click();
+            page.WaitForAssertion(() => page.Find($"li[aria-label='{item}']").Click(), Wait);
 
         private static IElement Button(IRenderedComponent<CascadingAuthenticationState> page, string text) =>
             page.FindAll("button").Last(b => b.TextContent.Contains(text));

@@ -197,24 +197,6 @@ namespace Billing.Tests
             await ClientContext.Until(() => ctx.Get<NotificationService>().Messages.Any(m => m.Detail.StartsWith(message)));
         }
 
-        /// <summary>A users list that fails to load is reported once, not fetched again and again.</summary>
-        [Fact]
-        public async Task A_failed_users_load_is_reported_once()
-        {
-            var gone = new ServerFixture();
-            using var ctx = new ClientContext(gone);
-            await ctx.SignIn("admin", "admin123");
-            var page = Render(ctx, typeof(Users));
-            page.WaitForAssertion(() => Assert.NotEmpty(page.FindAll("tr.rz-data-row")), TimeSpan.FromSeconds(10));
-            gone.Dispose();
-
-            await page.Find("thead input").ChangeAsync(new() { Value = "emp" });
-            int Reports() => ctx.Get<NotificationService>().Messages.Count(m => m.Detail == "Αδυναμία εμφάνισης Χρηστών");
-            await ClientContext.Until(() => Reports() > 0);
-            await Task.Delay(1000);
-            Assert.Equal(1, Reports());
-        }
-
         private static IRenderedComponent<CascadingAuthenticationState> Render(ClientContext ctx, Type pageType) =>
             ctx.Render<CascadingAuthenticationState>(p => p.AddChildContent(b => { b.OpenComponent(0, pageType); b.CloseComponent(); }));
 
