@@ -121,7 +121,7 @@ namespace Billing.Tests
             OrganisationsShown(page);
             gone.Dispose();
 
-            await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }));
+            await Act(() => page.Find("thead input").ChangeAsync(new() { Value = "emp" }).WaitAsync(Wait));
             await Eventually(() => Task.FromResult(Notified(ctx, "Αδυναμία εμφάνισης Χρηστών")), done => done);
             await Task.Delay(1000);
             Assert.Single(ctx.Get<NotificationService>().Messages, m => m.Detail == "Αδυναμία εμφάνισης Χρηστών");
