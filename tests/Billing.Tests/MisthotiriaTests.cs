@@ -110,8 +110,9 @@ namespace Billing.Tests
         /// <summary>Clicks in turn: r{i} a cell of row i, h the header box; each click is drawn before the next.</summary>
         private static void Select(IRenderedComponent<CascadingAuthenticationState> page, string clicks)
         {
-            var rows = page.FindAll("tbody tr").Count;
-            var selected = page.FindAll("tbody tr").Select((tr, i) => tr.QuerySelector(".rz-chkbox[aria-checked=true]") == null ? -1 : i).Where(i => i >= 0).ToHashSet();
+            var rowElements = page.FindAll("tbody tr");
+            var rows = rowElements.Count;
+            var selected = Enumerable.Range(0, rows).Where(i => rowElements[i].QuerySelector(".rz-chkbox[aria-checked=true]") != null).ToHashSet();
             foreach (var click in clicks.Split(' '))
             {
                 if (click == "h")
